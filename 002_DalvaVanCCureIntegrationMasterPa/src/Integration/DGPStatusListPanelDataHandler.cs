@@ -1,0 +1,58 @@
+using System;
+using DalvaVan.CCureIntegration.MasterPanel.Objects;
+using DalvaVan.CCureIntegration.MasterPanel.Objects.Helpers;
+using DalvaVan.MasterPanel.Integration.Interfaces.PanelData;
+using DalvaVan.MasterPanel.Server.Integration;
+using NLog;
+using SoftwareHouse.CrossFire.Common.DataServiceLayer;
+
+namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
+{
+    public static class DGPStatusListPanelDataHandler
+    {
+        private static readonly ILogger _logger = LogManager.GetCurrentClassLogger();
+
+        public static void Handle(Objects.MasterPanel panel, DGPStatusListPanelData dgpList)
+        {
+            dgpList.ListPanelData.ForEach(dgp =>
+            {
+                try
+                {
+                    // Check if we already have a record
+                    using (var items = CCurePersistence.FindObjects(typeof (MasterPanelDGP),
+                        "PanelId = ? AND DgpId = ?", panel.ObjectID, dgp.Id))
+                    {
+                        if (items != null)
+                        {
+                            var cnt = items.FullCollectionCount;
+
+                            if (cnt > 1)
+                            {
+                                _logger.Error($"More than 1 item found in DGP collection with PanelId: {panel.ObjectID} DGP Id: {dgp.Id}");
+                                return;
+                            }
+
+                            if (cnt == 1)
+                            {
+                                var panelDGP = (MasterPanelDGP)items[0];
+
+                                if (dgp.IsPresent)
+                                {
+                                    CCurePersistence.UpdateObject(panelDGP.GetPropertyChanges(dgp));
+                                }
+                                else
+                                {
+                                    CCurePersistence.DeleteObject(panelDGP.ObjectKey);
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex,  $"Exception thrown synchronizing panel DGP. Panel Id: {panel.ObjectID}");
+                }
+            });
+        }
+    }
+}

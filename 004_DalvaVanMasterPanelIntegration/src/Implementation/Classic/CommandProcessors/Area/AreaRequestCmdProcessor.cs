@@ -1,0 +1,38 @@
+using Ace;
+using Ace.Ats;
+using DalvaVan.MasterPanel.Integration.MessageProcessors.CommandProcessors;
+using NLog;
+
+namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.Area
+{
+    public class AreaRequestCmdProcessor : StartEndRequestCmdProcessor<AreaRequestCmdStateObject>
+    {
+        #region PublicFields
+        #endregion
+
+        #region Constructors
+        public AreaRequestCmdProcessor(AtsClassicPanel panel, IMessageFactory msgFactory) : base(panel, msgFactory)
+        {
+        }
+        #endregion
+
+        #region Private/Protected Properties
+        protected override ILogger Logger => _log;
+        #endregion
+
+        #region Private/Protected Fields
+        protected override string RequestCommand => RequestCmd;
+        #endregion
+
+        #region Constants, Readonly
+        private const string RequestCmd = "area:request";
+        private static readonly ILogger _log = LogManager.GetCurrentClassLogger();
+        #endregion
+
+        #region Public Methods
+        #endregion
+
+        #region Private/Protected Methods
+        #endregion
+    }
+}

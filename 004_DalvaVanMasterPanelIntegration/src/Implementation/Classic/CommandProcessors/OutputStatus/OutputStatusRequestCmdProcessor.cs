@@ -1,0 +1,21 @@
+using Ace;
+using Ace.Ats;
+using DalvaVan.MasterPanel.Integration.MessageProcessors.CommandProcessors;
+using DalvaVan.MasterPanel.Integration.MessageProcessors.CommandProcessors.Transaction;
+using NLog;
+
+namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.OutputStatus
+{
+    public class OutputStatusRequestCmdProcessor : StartEndRequestCmdProcessor<OutputStatusRequestCmdStateObject>
+    {
+        private static readonly ILogger _log = LogManager.GetCurrentClassLogger();
+
+        public OutputStatusRequestCmdProcessor(AtsClassicPanel panel, IMessageFactory msgFactory) : base(panel, msgFactory)
+        {
+        }
+
+        protected override ILogger Logger => _log;
+
+        protected override string RequestCommand => "output-status:request";
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using Ace;
+using Ace.Ats;
+using DalvaVan.MasterPanel.Integration.MessageProcessors.CommandProcessors;
+using NLog;
+
+namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.UninhibitZone
+{
+    public class UninhibitZoneCmdProcessor : CommandProcessor<AtsClassicPanel, UninhibitZoneCmdStateObject>
+    {
+        private static readonly ILogger _log = LogManager.GetCurrentClassLogger();
+        private static readonly string UninhibitZoneCommand = "alarm-action:uninhibit-zone";
+        /// <summary>
+        /// The name of the individual message properties
+        /// </summary>
+        private static class PropertyNames
+        {
+            public static readonly string ZoneId = "zone";
+        }
+
+        public UninhibitZoneCmdProcessor(AtsClassicPanel panel, IMessageFactory msgFactory) : base(panel, msgFactory)
+        {
+        }
+
+        protected override ILogger Logger => _log;
+
+        /// <summary>
+        /// Used by the base class to get the request to send to the panel.
+        /// </summary>
+        /// <returns></returns>
+        protected override IMessage GetRequest()
+        {
+            if (!StateObject.CanBuildRequest())
+            {
+                Logger.Error("Required property ZoneId was not set. Cannot build request.");
+                return null;
+            }
+
+            try
+            {
+                var request = MessageFactory.CreateMessage(UninhibitZoneCommand);
+
+                request.SetProperty(PropertyNames.ZoneId, 0, StateObject.ZoneId);
+
+                return request;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Exception thrown building UninhibitZone message.");
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Used by the base class to determine if a response is expected and to handle it.
+        /// </summary>
+        /// <param name="msg"></param>
+        /// <returns></returns>
+        protected override bool HandleResponse(IMessage msg)
+        {
+            return true;
+        }
+
+    }
+}

@@ -1,0 +1,16 @@
+using DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.ZoneStatus;
+using DalvaVan.MasterPanel.Integration.Interfaces;
+
+namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.Zone
+{
+    public enum ZoneTestType
+    {
+        None = 0,
+        Access = 1,
+        AccessArm = 2,
+        Arm = 3,
+        Disarm13 = 4,
+        DisarmPre = 5,
+        Frequently = 6,
+    }
+}

@@ -1,0 +1,6 @@
+namespace DalvaVan.MasterPanel.Integration.Interfaces.PanelData
+{
+    public class SyncStartPanelData : IPanelData
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using DalvaVan.MasterPanel.Integration.Implementation.Classic.StateChangedData.RAS;
+using DalvaVan.MasterPanel.Integration.Interfaces.EventData;
+using DalvaVan.MasterPanel.Integration.Interfaces.PanelData;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace DalvaVan.MasterPanel.Integration.Interfaces.UpdatedPanelEntity
+{
+    public class RASUpdatedPanelEntity : IUpdatedPanelEntity
+    {
+        public RASUpdatedPanelEntity(RASPanelEventData panelEventData, RASInfoPanelData rasInfo,
+            RASStatusPanelData rasStatus)
+        {
+            PanelEventData = panelEventData;
+            ChangedEntities = new IPanelData[]
+            {
+                rasInfo, rasStatus
+            };
+        }
+
+        public IPanelEventData PanelEventData { get; private set; }
+        public IEnumerable<IPanelData> ChangedEntities { get; private set; }
+        public RASInfoPanelData RASInfo => (RASInfoPanelData) ChangedEntities.ElementAt(0);
+        public RASStatusPanelData RASStatus => (RASStatusPanelData) ChangedEntities.ElementAt(1);
+    }
+}

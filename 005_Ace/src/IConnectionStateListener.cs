@@ -1,0 +1,9 @@
+using System;
+
+namespace Ace
+{
+    public interface IConnectionStateListener : IListener
+    {
+        void ConnectionState(ISender device, Boolean online);
+    }
+}

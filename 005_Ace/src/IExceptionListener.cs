@@ -1,0 +1,9 @@
+using System;
+
+namespace Ace
+{
+    public interface IExceptionListener : IListener
+    {
+        void ExceptionRaised(ISender device, Exception exception);
+    }
+}

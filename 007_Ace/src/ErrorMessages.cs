@@ -1,0 +1,58 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Globalization;
+using System.Resources;
+
+[GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+[DebuggerNonUserCode]
+internal sealed class ErrorMessages
+{
+    private static ResourceManager m_resourceManager;
+    private static CultureInfo m_resourceCulture;
+
+    internal ErrorMessages()
+    {
+    }
+
+    internal static ResourceManager GetResourceManager()
+    {
+        if (m_resourceManager == null)
+            m_resourceManager = new ResourceManager(StringTable.Get(-2024297127), typeof(ErrorMessages).Assembly);
+        return m_resourceManager;
+    }
+
+    internal static CultureInfo GetResourceCulture()
+    {
+        return m_resourceCulture;
+    }
+
+    internal static void SetResourceCulture(CultureInfo culture)
+    {
+        m_resourceCulture = culture;
+    }
+
+    internal static string GetResourceString1()
+    {
+        return GetResourceManager().GetString(StringTable.Get(-2024297132), m_resourceCulture);
+    }
+
+    internal static string GetResourceString2()
+    {
+        return GetResourceManager().GetString(StringTable.Get(-2024297114), m_resourceCulture);
+    }
+
+    internal static string GetResourceString3()
+    {
+        return GetResourceManager().GetString(StringTable.Get(-2024297207), m_resourceCulture);
+    }
+
+    internal static string GetResourceString4()
+    {
+        return GetResourceManager().GetString(StringTable.Get(-2024297188), m_resourceCulture);
+    }
+
+    internal static string GetResourceString5()
+    {
+        return GetResourceManager().GetString(StringTable.Get(-2024297180), m_resourceCulture);
+    }
+}
