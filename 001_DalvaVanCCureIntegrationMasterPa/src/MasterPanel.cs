@@ -348,15 +348,15 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
                 switch (this.CommunicationState)
                 {
                     case CommState.Offline:
-                        return Objects.MonitorState.Offline;
+                        return MonitorState.Offline;
                     case CommState.Failed:
-                        return Objects.MonitorState.Failed;
+                        return MonitorState.Failed;
                     case CommState.Normal:
-                        return Objects.MonitorState.Online;
+                        return MonitorState.Online;
                     case CommState.Synchronizing:
-                        return Objects.MonitorState.Synchronizing;
+                        return MonitorState.Synchronizing;
                     default:
-                        return Objects.MonitorState.Unknown;
+                        return MonitorState.Unknown;
                 }
             }
         }

@@ -9,10 +9,8 @@ using SoftwareHouse.CrossFire.Common.Core;
 using SoftwareHouse.CrossFire.Common.DataServiceLayer;
 using SoftwareHouse.CrossFire.Common.ClientInterfaceLayer;
 using SoftwareHouse.CrossFire.Common.Shared;
-using SoftwareHouse.CrossFire.Common.Shared.StandardInterfaces;
 using SoftwareHouse.CrossFire.Common.Interfaces;
 using SoftwareHouse.CrossFire.Common.ObjectDefinitions;
-using SoftwareHouse.CrossFire.Common.Shared.Licensing;
 using DalvaVan.CCureIntegration.MasterPanel.Objects.Objects;
 using DalvaVan.CCureIntegration.MasterPanel.Objects.Interfaces;
 
@@ -367,7 +365,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
 
 		[PersistentProperty("PartitionID", DbType.Int32, Nullable=true, IsIndex=false)]
 		[ControlIntegerRangeValidation(Int32.MinValue, Int32.MaxValue)]
-		[ToolTipText(typeof(MasterPanelRAS), "ToolTip_RAS_PartitionID")]
+		[ToolTipText(typeof(MasterPanelRAS), "ToolTip_RAS_PartitionId")]
 		[UserSelectable(UserSelectableParams.GroupViewingAndStandardSelection)]
 		[UserInterfaceProperty(ControlType = "SoftwareHouse.CrossFire.Client.ClientComponentsFramework.ControlLibrary.ObjectSelectionControl+SelectionParam", QuickSearch = false)]
 		public virtual int PartitionID

@@ -637,7 +637,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
 		/// is stored.
 		/// </summary>
 		[PersistentProperty("PartitionID", DbType.Int32, IsIndex = false, Nullable = true)]
-		[ToolTipText(typeof(MasterPanelZone), "ToolTip_Zone_PartitionID")]
+		[ToolTipText(typeof(MasterPanelZone), "ToolTip_Zone_PartitionId")]
 		[UserInterfaceProperty(ControlType = "SoftwareHouse.CrossFire.Client.ClientComponentsFramework.ControlLibrary.ObjectSelectionControl+SelectionParam", QuickSearch = false)]
 		[UserSelectable(UserSelectableParams.SelectableReadOnly)]
 		[ControlIntegerRangeValidation(int.MinValue, int.MaxValue)]
