@@ -11,7 +11,7 @@ namespace Ace
 	/// Depending on your use-case the exception details may be safe to output to logs and/or on the end-user.
 	/// </summary>
 	[Serializable]
-	public class InternalErrorException : Exception, ISerializable
+	public partial class InternalErrorException : Exception, ISerializable
 	{
 		/// <summary>
 		/// Initializes a new instance.

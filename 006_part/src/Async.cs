@@ -295,7 +295,7 @@ abstract class AsyncResultBase : IAsyncResult
             {
                 bool completed = IsCompleted;
                 var wait = new ManualResetEvent(completed);
-                if (!_mWait.CompareExchange(null, wait))
+                if (!_mWait.CompareAndSet(null, wait))
                     wait.Close();
                 else if (!completed && IsCompleted)
                     _mWait.Get().Set();

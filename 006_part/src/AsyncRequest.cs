@@ -50,11 +50,11 @@ class AsyncRequest<T0> : AsyncResult<byte[]>
     /// <summary>
     /// An exception thrown synchronously here completes the request instead of reaching the caller.
     /// </summary>
-    internal virtual void _NextTalk()
+    internal virtual void Start()
     {
         try
         {
-            channel.__Talk(request, new CompletionCallback(_Delimit));
+            channel.Terminate(request, new CompletionCallback(_Delimit));
         }
         catch (Exception e) { this.Complete(e); }
     }
@@ -77,14 +77,14 @@ class AsyncRequest<T0> : AsyncResult<byte[]>
         {
             // Best-effort close: its callback ignores errors and any exception it throws is
             // swallowed, so the original exception is what completes the request.
-            try { channel.__Talk(request, null, new CompletionCallback(_Ignore)); }
+            try { channel.Terminate(request, null, new CompletionCallback(_Ignore)); }
             catch (Exception) { }
             this.Complete(exception);
         }
         else
             try
             {
-                channel.__Talk(request, offset, count, new ResultCallback<byte[]>(_Result));
+                channel.Terminate(request, offset, count, new ResultCallback<byte[]>(_Result));
             }
             catch (Exception e) { this.Complete(e); }
     }
@@ -93,7 +93,7 @@ class AsyncRequest<T0> : AsyncResult<byte[]>
     {
         if (null != exception)
         {
-            try { channel.__Talk(request, null, new CompletionCallback(_Ignore)); }
+            try { channel.Terminate(request, null, new CompletionCallback(_Ignore)); }
             catch (Exception) { }
             this.Complete(exception);
         }
@@ -104,7 +104,7 @@ class AsyncRequest<T0> : AsyncResult<byte[]>
                 // The reply is stored before the closing call because _End reads it back once that
                 // call succeeds.
                 this.SetResponseData(result);
-                channel.__Talk(request, result, new CompletionCallback(_End));
+                channel.Terminate(request, result, new CompletionCallback(_End));
             }
             catch (Exception e) { this.Complete(e); }
         }

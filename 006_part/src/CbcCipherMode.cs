@@ -18,7 +18,7 @@ sealed class CbcCipherMode : ICipher
         Buffer.BlockCopy(vector, 0, _mVector, 0, cipher.__GetInputBlockSize());
     }
 
-    int ICipher.__Encrypt(int count, byte[] input, int inputOffset, byte[] output, int outputOffset)
+    int ICipher.Encrypt(int count, byte[] input, int inputOffset, byte[] output, int outputOffset)
     {
         var blockSize = _mCipher.__GetInputBlockSize();
         _Validate(blockSize, count, input, inputOffset, output, outputOffset);
@@ -37,7 +37,7 @@ sealed class CbcCipherMode : ICipher
         return count;
     }
 
-    int ICipher.__Decrypt(int count, byte[] input, int inputOffset, byte[] output, int outputOffset)
+    int ICipher.Decrypt(int count, byte[] input, int inputOffset, byte[] output, int outputOffset)
     {
         var blockSize = _mCipher.__GetInputBlockSize();
         _Validate(blockSize, count, input, inputOffset, output, outputOffset);

@@ -31,7 +31,7 @@ sealed partial class ChannelSession : IChannel, IDisposable
         return ReferenceEquals(_mSession, session);
     }
 
-    void IChannel.__Talk(byte[] message, CompletionCallback result)
+    void IChannel.Terminate(byte[] message, CompletionCallback result)
     {
         var context = new DisposeContext();
         context.owner = this;
@@ -41,7 +41,7 @@ sealed partial class ChannelSession : IChannel, IDisposable
         _mSession.AddCloseHandler(new Action<IDisposable>(context.OnClosed));
     }
 
-    void IChannel.__Talk(byte[] message, int offset, int length, ResultCallback<byte[]> result)
+    void IChannel.Terminate(byte[] message, int offset, int length, ResultCallback<byte[]> result)
     {
         var context = new ReceiveContext();
         context.resultCallback = result;
@@ -69,7 +69,7 @@ sealed partial class ChannelSession : IChannel, IDisposable
         throw new Ace.InternalErrorException(197377);
     }
 
-    void IChannel.__Talk(byte[] message, byte[] result, CompletionCallback completion)
+    void IChannel.Terminate(byte[] message, byte[] result, CompletionCallback completion)
     {
         MessageCodec.DisposeAndClear<ResponderSession>(ref _mResponder);
         // The ping timer restarts only after an exchange that produced a reply; the completion

@@ -163,10 +163,10 @@ internal static class MessageCodec
 		}
 
 		AsyncRequest<S> WaitCall;
-		// The first matching header wins. ChunkedSender is tried before ChunkedMessageSender, and
-		// anything else becomes a plain request.
-		if(ChunkedSender<S>.IsValidHeader(RequestOrNull)) {
-			WaitCall = new ChunkedSender<S>(
+		// The first matching header wins: a chunk request becomes a ChunkedMessageSender, and
+		// anything else a plain request.
+		if(ChunkedMessageSender<S>.IsValidHeader(RequestOrNull)) {
+			WaitCall = new ChunkedMessageSender<S>(
 				transport, RequestOrNull, receiveOffset, receiveLength,
 				receiveCallback, receiveState);
 		} else if(ChunkedMessageSender<S>.IsValidHeader(RequestOrNull)) {

@@ -75,7 +75,7 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 		throw new NotSupportedException();
 	}
 	
-	internal override void __n471affef124e3924ac75e959(byte[] frame, CompletionCallback completionUnit)
+	internal override void SendMessage(byte[] frame, CompletionCallback completionUnit)
 	{
 		// Nothing is written here: the frame and callback go into a SendState whose hf is queued,
 		// so it runs in order with other queued actions.
@@ -83,7 +83,7 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 		synchronizer.Enqueue(commandAction);
 	}
 	
-	internal override void __n471affef124e3924ac75e959(byte[] frame, byte[] nextFrame, CompletionCallback completionUnit)
+	internal override void SendMessage(byte[] frame, byte[] nextFrame, CompletionCallback completionUnit)
 	{
 		// The callback gets null on both branches. If the ping period has not passed, the held
 		// turn is disposed and a timer is set for the remainder.
@@ -104,12 +104,12 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 		completionUnit(null);
 	}
 	
-	internal override void __n471affef124e3924ac75e959(Action<IDisposable> disposerAction)
+	internal override void SendMessage(Action<IDisposable> disposerAction)
 	{
 		synchronizer.Enqueue(disposerAction);
 	}
 	
-	internal override void __n471affef124e3924ac75e959(byte[] buffer, int offset, int count)
+	internal override void OnDataReceived(byte[] buffer, int offset, int count)
 	{
 		int last = offset + count;
 		for (int i = offset; i < last; ++i)
@@ -152,7 +152,7 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 		TryConnect();
 	}
 	
-	protected internal override void __n471affef124e3924ac75e959(byte[] receivedFrame, bool disconnected)
+	protected internal override void SetBaseTerminateState(byte[] receivedFrame, bool disconnected)
 	{
 		IDisposable conn = incomingConnection;
 		incomingConnection = null;
@@ -172,7 +172,7 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 					var msg = MessageCodec.Deserialize(msgFactory, receivedFrame);
 					// When mu returns true for the decoded message, the next built frame asks for
 					// the monitoring message count.
-					if(msg != null && GetErrorHandler().mu(msg))
+					if(msg != null && GetErrorHandler().DispatchMessage(msg))
 						requestMonitoringMessageCount.Set(true);
 				}
 			}
@@ -217,7 +217,7 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 				incomingConnection = null;
 			}
 			ScheduleTimer();
-			GetErrorHandler().mu(exc);
+			GetErrorHandler().NotifyError(exc);
 		}
 	}
 
@@ -242,7 +242,7 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 
 	private void InitializeTimer()
 	{
-		profiledTimers.tv(null);
+		profiledTimers.Set(null);
 	}
 
 	private void ScheduleTimer()
@@ -265,14 +265,14 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 		// The single-argument Timer constructor passes the timer itself as state, which
 		// OnTimerTick casts back; Timeout.Infinite makes it fire once.
 		Timer timer = new Timer(OnTimerTick);
-		profiledTimers.ts(timer);
+		profiledTimers.Set(timer);
 		timer.Change(dueTime, Timeout.Infinite);
 	}
 	
 	private void OnTimerTick(object disposable)
 	{
 		// Returns without pinging when the tt check on this timer fails or there is no channel.
-		if(!profiledTimers.tt((Timer)disposable, null) || GetChannel() == null)
+		if(!profiledTimers.CompareAndSet((Timer)disposable, null) || GetChannel() == null)
 			return;
 		
 		try
@@ -294,7 +294,7 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 			// After a failure a new timer keeps polling alive before the exception goes to the
 			// error handler.
 			ScheduleTimer();
-			GetErrorHandler().mu(exc);
+			GetErrorHandler().NotifyError(exc);
 		}
 	}
 	

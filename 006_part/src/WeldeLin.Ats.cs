@@ -547,12 +547,12 @@ internal sealed class CtrStreamTransform : ICipher
         if (initializationVector == null)
             throw new ArgumentNullException("initializationVector");
 
-        if (crypto.GetBlockSize() < 0)
+        if (crypto.__GetInputBlockSize() < 0)
             throw new ArgumentException("crypto.keyLengthInBytes < 0", "crypto");
 
         _crypto = crypto;
 
-        int blockSize = crypto.GetBlockSize();
+        int blockSize = crypto.__GetInputBlockSize();
 
         _vector = new byte[blockSize];
 
@@ -573,7 +573,7 @@ internal sealed class CtrStreamTransform : ICipher
 
     private int CallCryptoCore(int length, byte[] inBytes, int inOffset, byte[] outBytes, int outOffset)
     {
-        int blockSize = _crypto.GetBlockSize();
+        int blockSize = _crypto.__GetInputBlockSize();
 
         if (inBytes == null)
             throw new ArgumentNullException("inBytes");
@@ -595,7 +595,7 @@ internal sealed class CtrStreamTransform : ICipher
         {
             Buffer.BlockCopy(_vector, 0, buffer, 0, blockSize);
 
-            _crypto.EncryptBlock(buffer);
+            _crypto.__Encrypt(buffer);
 
             int len = Math.Min(length - processed, blockSize);
 
@@ -825,7 +825,7 @@ internal sealed partial class SecureChannelSession : ICommunicationChannelListen
 
     internal void ClearPendingRequest(KeepAliveTimer request)
     {
-        if (!_pendingRequest.CompareAndReplace(request, null))
+        if (!_pendingRequest.TryUpdate(request, null))
             throw new InternalErrorException(0xA70701);
     }
 
@@ -1143,12 +1143,12 @@ internal sealed partial class ChannelWriter : IChannel, IDisposable
         return _handler == handler;
     }
 
-    void IChannel.Send(byte[] data, CompletionCallback callback)
+    void IChannel.Terminate(byte[] data, CompletionCallback callback)
     {
-        _handler.Send(data, callback);
+        _handler.SendMessage(data, callback);
     }
 
-    void IChannel.Send(byte[] data, int offset, int count, ResultCallback<byte[]> callback)
+    void IChannel.Terminate(byte[] data, int offset, int count, ResultCallback<byte[]> callback)
     {
         IDisposable pendingWrite = _pendingWrite;
 
@@ -1160,14 +1160,14 @@ internal sealed partial class ChannelWriter : IChannel, IDisposable
         _pendingWrite.Start(offset, count);
     }
 
-    void IChannel.Send(byte[] data, byte[] response, CompletionCallback callback)
+    void IChannel.Terminate(byte[] data, byte[] response, CompletionCallback callback)
     {
         IDisposable pendingWrite = _pendingWrite;
 
         if (pendingWrite != null)
             pendingWrite.Dispose();
 
-        _handler.Send(data, response, callback);
+        _handler.SendMessage(data, response, callback);
     }
 
     void IDisposable.Dispose()

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Resources;
 
+namespace Ace.Communication
+{
 [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
 [DebuggerNonUserCode]
 internal sealed class ErrorMessages
@@ -31,28 +33,29 @@ internal sealed class ErrorMessages
         m_resourceCulture = culture;
     }
 
-    internal static string GetResourceString1()
+    internal static string AlreadyOpened()
     {
         return GetResourceManager().GetString(StringTable.Get(-2024297132), m_resourceCulture);
     }
 
-    internal static string GetResourceString2()
+    internal static string InvalidArgument()
     {
         return GetResourceManager().GetString(StringTable.Get(-2024297114), m_resourceCulture);
     }
 
-    internal static string GetResourceString3()
+    internal static string InvalidCommand()
     {
         return GetResourceManager().GetString(StringTable.Get(-2024297207), m_resourceCulture);
     }
 
-    internal static string GetResourceString4()
+    internal static string NotOpened()
     {
         return GetResourceManager().GetString(StringTable.Get(-2024297188), m_resourceCulture);
     }
 
-    internal static string GetResourceString5()
+    internal static string ajb()
     {
         return GetResourceManager().GetString(StringTable.Get(-2024297180), m_resourceCulture);
     }
+}
 }

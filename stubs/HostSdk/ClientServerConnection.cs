@@ -177,8 +177,8 @@ namespace SoftwareHouse.CrossFire.Common.ClientInterfaceLayer
         }
 
         /// <summary>
-        /// Saves an object: a new one gets its ObjectID (and GUID) and raises Created; a stored one has its changed
-        /// properties written (Changed); one marked for deletion is removed (Deleting, Delete(), Deleted).
+        /// Saves an object: a new one gets its ObjectID (and GUID) and raises Created; a stored one has the properties
+        /// set since it was read written (Changed, when a value differs); one marked for deletion is removed (Deleting, Delete(), Deleted).
         /// The objects in its Container are saved (or deleted) after it.
         /// </summary>
         public void PersistObject(IDataServiceObject obj, object transaction)
@@ -223,10 +223,11 @@ namespace SoftwareHouse.CrossFire.Common.ClientInterfaceLayer
                             throw new DataServiceException($"No stored object {dso.ObjectKey}");
                         }
 
-                        Write(type, record, dso.Properties);
+                        Write(type, record, dso.Properties.Where(p => dso.Modified.Contains(p.Key)).ToDictionary(p => p.Key, p => p.Value));
                     }
                 }
 
+                dso.Modified.Clear();
                 foreach (var related in dso.Container.ToList())
                 {
                     PersistObject(related, transaction);
@@ -414,6 +415,7 @@ namespace SoftwareHouse.CrossFire.Common.ClientInterfaceLayer
         {
             var dso = (DataServiceObject)Activator.CreateInstance(type, true);
             dso.Properties = new Dictionary<string, object>(record, StringComparer.OrdinalIgnoreCase);
+            dso.Modified.Clear();
             dso.State = ObjectState.Persisted;
             return dso;
         }

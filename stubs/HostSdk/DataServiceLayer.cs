@@ -28,13 +28,16 @@ namespace SoftwareHouse.CrossFire.Common.DataServiceLayer
     /// <summary>
     /// Base of every stored object: a property store read and written by name (case-insensitive, as the
     /// database's columns), a state, a key made of the "ObjectID" property, and a container of related
-    /// objects that are saved (or deleted, when marked) with it.
+    /// objects that are saved (or deleted, when marked) with it. Saving writes the properties set since it was read.
     /// </summary>
     [DataContract]
     [Serializable]
     public class DataServiceObject : IDataServiceObject, IDisposable
     {
         internal Dictionary<string, object> Properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The properties set since the object was read or saved: what saving it writes.</summary>
+        internal HashSet<string> Modified = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public DataServiceObject()
         {
@@ -45,7 +48,11 @@ namespace SoftwareHouse.CrossFire.Common.DataServiceLayer
         public object this[string propertyName]
         {
             get { return Properties.TryGetValue(propertyName, out var value) ? value : null; }
-            set { Properties[propertyName] = value; }
+            set
+            {
+                Properties[propertyName] = value;
+                Modified.Add(propertyName);
+            }
         }
 
         public ObjectState State { get; internal set; }

@@ -20,7 +20,7 @@ namespace Ace.Communication
 			holder.channel = channel;
 			holder.result = null;
 
-			atsDataReceivedDelegateFactory.Invoke(new WorkDispatcher.WorkCallback(holder.Wrap));
+			atsDataReceivedDelegateFactory.Post(new WorkDispatcher.WorkCallback(holder.Wrap));
 
 			return holder.result;
 		}
@@ -35,7 +35,7 @@ namespace Ace.Communication
 
 			channel.SetText(this.eventName);
 
-			atsDataReceivedDelegateFactory.Register(this.waitHandle, new WorkDispatcher.WorkCallback(AtsReadThreadProc));
+			atsDataReceivedDelegateFactory.WaitFor(this.waitHandle, new WorkDispatcher.WorkCallback(AtsReadThreadProc));
 		}
 
 		private static void										AtsReadThreadProc(object sender)
@@ -97,7 +97,7 @@ namespace Ace.Communication
 
 			state.exception = null;
 
-			atsDataReceivedDelegateFactory.Invoke(new WorkDispatcher.WorkCallback(state.Execute));
+			atsDataReceivedDelegateFactory.Post(new WorkDispatcher.WorkCallback(state.Execute));
 
 			if (state.exception != null)
 			{
@@ -115,9 +115,9 @@ namespace Ace.Communication
 			{
 				if (explicitDispose)
 				{
-					atsDataReceivedDelegateFactory.Unregister(this.waitHandle);
+					atsDataReceivedDelegateFactory.WaitFor(this.waitHandle);
 
-					atsDataReceivedDelegateFactory.Invoke(delegate ()
+					atsDataReceivedDelegateFactory.Post(delegate ()
 					{
 						this.channel.Reset();
 					});

@@ -1,0 +1,17 @@
+using System;
+
+internal sealed partial class PingChannel
+{
+	private sealed partial class SendState
+	{
+		/// <summary>
+		/// Gets the link's turn: the channel holds it until the exchange closes, then the exchange
+		/// goes on.
+		/// </summary>
+		public void hf(IDisposable turn)
+		{
+			Owner.connection = turn;
+			Callback(null);
+		}
+	}
+}
