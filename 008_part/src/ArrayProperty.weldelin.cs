@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal sealed class ArrayProperty : FieldValue {
     private readonly FieldValue[] elements;
@@ -11,7 +11,7 @@ internal sealed class ArrayProperty : FieldValue {
         this.elements = new FieldValue[elementInfo.ResolveFromContext(source.GetDriver())];
     }
 
-    internal override void InitializeDefaults() {
+    internal override void Reset() {
         IntPairValue elementInfo = new IntPairValue(this.GetDescriptor());
         MessageFactory2 source = this.GetSchema();
         int elementType = elementInfo.Count();

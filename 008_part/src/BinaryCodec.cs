@@ -14,7 +14,7 @@ internal sealed class BinaryCodec : BaseBytesProperty {
 	internal override PropertyStatus CheckStatus(ByteStreamReader reader, int index) {
 		if (GetCount(reader.Clone()) != -1)
 			return CheckBytes(ReadAll(reader));
-		return PropertyStatus.Missing;
+		return PropertyStatus.Disabled;
 	}
 
 	internal override object ReadValue(ByteStreamReader reader, int index, object type) {

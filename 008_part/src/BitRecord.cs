@@ -134,9 +134,9 @@ internal sealed partial class BitRecord
                     {
                         case PropertyStatus.Ok:
                             break;
-                        case PropertyStatus.NotFound:
+                        case PropertyStatus.Disabled:
                             break;
-                        case PropertyStatus.Deleted:
+                        case PropertyStatus.Invalid:
                             return false;
                         default:
                             throw new InternalErrorException(9570561);
@@ -389,7 +389,7 @@ internal sealed partial class BitRecord
         {
             throw new InternalErrorException(13042256);
         }
-        if (property.nullRows != 0 && this.IsTrue(reader.ReadRecord(property.nullRows), index))
+        if (property.parameterRows != 0 && this.IsTrue(reader.ReadRecord(property.parameterRows), index))
         {
             return null;
         }
@@ -809,7 +809,7 @@ internal sealed partial class BitRecord
         TableReader reader = this.Context.GetDriver();
         if (property.methodRows != 0 && !this.IsTrue(reader.ReadRecord(property.methodRows), index))
         {
-            return PropertyStatus.NotFound;
+            return PropertyStatus.Disabled;
         }
         PropertyStatus result = reader.CreateAccessor(property.typeRows, this).GetStatus(reader.ReadRecord(property.fieldRows), index);
         if (result != PropertyStatus.Ok)
@@ -818,7 +818,7 @@ internal sealed partial class BitRecord
         }
         if (property.propertyRows != 0 && !this.IsTrue(reader.ReadRecord(property.propertyRows), index))
         {
-            return PropertyStatus.Deleted;
+            return PropertyStatus.Invalid;
         }
         return PropertyStatus.Ok;
     }

@@ -29,10 +29,10 @@ internal sealed class BooleanField2 : RecordAccessorBase
     {
         var length = GetLength(reader.Clone());
         if (length == -1)
-            return Ace.PropertyStatus.Missing;
+            return Ace.PropertyStatus.Disabled;
         if (length != 1)
             throw new InternalErrorException(9570827);
-        return Ace.PropertyStatus.Valid;
+        return Ace.PropertyStatus.Ok;
     }
 
     internal override object GetValue(ByteStreamReader reader, int index, object type)

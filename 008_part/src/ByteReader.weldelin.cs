@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal sealed partial class ByteReader {
     private readonly byte[] data;

@@ -1,5 +1,5 @@
 using System;
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal sealed class ByteStreamReader {
     private readonly byte[] data;

@@ -28,17 +28,17 @@ internal sealed class DateTimeCodec : NumericPropertyBase {
 	internal override PropertyStatus GetStatus(ByteStreamReader reader, int index) {
 		int bits = GetLength(reader.Clone());
 		if (bits == -1)
-			return PropertyStatus.Missing;
+			return PropertyStatus.Disabled;
 		if (bits != (dateOnly ? 32 : 64))
 			throw new InternalErrorException(9900289);
 		ulong raw = (ulong)ReadInt64(reader, index);
 		if (dateOnly) {
 			if (!IsValidDate((uint)raw))
-				return PropertyStatus.IllegalData;
+				return PropertyStatus.Invalid;
 		}
 		else {
 			if (!IsValidDate((uint)(raw >> 32)) || !IsValidTime((uint)raw))
-				return PropertyStatus.IllegalData;
+				return PropertyStatus.Invalid;
 		}
 		return PropertyStatus.Ok;
 	}

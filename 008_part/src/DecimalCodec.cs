@@ -8,7 +8,7 @@ internal sealed class DecimalCodec : FieldValue {
 	internal DecimalCodec(MessageFactory2 factory, int fieldNumber) : base(factory, fieldNumber) {
 	}
 
-	internal override void Clear() {
+	internal override void Reset() {
 	}
 
 	internal override void Load(Stream stream) {

@@ -1,4 +1,4 @@
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal struct FieldCursor : IFieldAccessor {
     private readonly int position;
@@ -7,7 +7,7 @@ internal struct FieldCursor : IFieldAccessor {
         this.position = reader.GetPosition();
     }
 
-    public void WriteAttributes(BinaryIndex index, AttributeMap attributes) {
+    public void Populate(BinaryIndex index, AttributeMap attributes) {
     }
 
     public string GetName(BinaryIndex index) {

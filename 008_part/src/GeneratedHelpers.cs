@@ -28,10 +28,10 @@ internal sealed class FramedMessage : RecordAccessorBase
     {
         if (GetOffset(reader) != -1)
         {
-            return PropertyStatus.Valid;
+            return PropertyStatus.Ok;
         }
 
-        return PropertyStatus.Uninitialized;
+        return PropertyStatus.Disabled;
     }
 
     internal override Object GetValue(ByteStreamReader reader, Int32 index, Object returnType)
@@ -403,7 +403,7 @@ internal sealed partial class BinaryIndex : MessageDriverBase
     }
 
 
-    protected override Int32 GetNumber()
+    protected override Int32 GetProtocolType()
     {
         return (messageBytes[4] << 24) +
           (messageBytes[5] << 16) +
@@ -477,12 +477,12 @@ internal struct RecordKey : IFieldAccessor
         return this.total;
     }
 
-    public void GetAttributes(BinaryIndex context, AttributeMap attributes)
+    public void Populate(BinaryIndex context, AttributeMap attributes)
     {
         // Do nothing.
     }
 
-    public String GetId(BinaryIndex context)
+    public String GetName(BinaryIndex context)
     {
         return StringTable.sp(868782217);
     }

@@ -12,7 +12,7 @@ internal sealed class NestedNode : FieldValue
 	{
 	}
 
-	internal override void Initialize()
+	internal override void Reset()
 	{
 	}
 

@@ -103,7 +103,7 @@ internal sealed class MessageInfo : IMessageInfo
 
 	public string Id
 	{
-		get { return _set.ReadRecord(_set.GetTypeEntry(_messageId).NameIndex).ReadAsciiString(); }
+		get { return _set.ReadRecord(_set.GetTypeEntry(_messageId).Id).ReadAsciiString(); }
 	}
 
 	public IAttributeCollection Attributes
@@ -118,7 +118,7 @@ internal sealed class MessageInfo : IMessageInfo
 				{
 					attributes.Target = attr = new AttributeMap()
 						.WithKind(Convert.ToString(GetMinimumCount(), CultureInfo.InvariantCulture))
-						.WithSource(_set.GetTypeEntry(_messageId).Result.Text);
+						.WithSource(_set.GetTypeEntry(_messageId).Kind.Text);
 				}
 
 				return attr;
@@ -136,7 +136,7 @@ internal sealed class MessageInfo : IMessageInfo
 
 				if (props == null)
 				{
-					properties.Target = props = new MessagePropertyCollection(_set, _set.GetTypeEntry(_messageId).PropertyIndex);
+					properties.Target = props = new MessagePropertyCollection(_set, _set.GetTypeEntry(_messageId).EntryListRef);
 				}
 
 				return props;
@@ -146,7 +146,7 @@ internal sealed class MessageInfo : IMessageInfo
 
 	private int GetMinimumCount()
 	{
-		ByteStreamReader reader = _set.ReadRecord(_set.GetTypeEntry(_messageId).HeaderIndex);
+		ByteStreamReader reader = _set.ReadRecord(_set.GetTypeEntry(_messageId).DefinitionRef);
 
 		if (reader.ReadInt32() == 1)
 		{

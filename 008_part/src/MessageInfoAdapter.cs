@@ -57,7 +57,7 @@ internal sealed class MessageInfoAdapter : IMessageInfo {
 
 	private AttributeMap CreateAttributes() {
 		AttributeMap attributes = new AttributeMap();
-		attributes.WithSource(header.GetTable().Name);
+		attributes.WithSource(header.GetTable().Text);
 		int start = header.GetStartIndex();
 		if (start == 0) {
 			attributes.WithKind(StringTable.Get(868784538));
@@ -68,7 +68,7 @@ internal sealed class MessageInfoAdapter : IMessageInfo {
 			IFieldAccessor accessor;
 			var column = new ColumnDescriptor(index.GetRow(start));
 			accessor = column.CreateColumnReader(index);
-			attributes.WithKey(accessor.GetDescription(index));
+			attributes.WithKey(accessor.GetName(index));
 		}
 		return attributes;
 	}

@@ -1,4 +1,4 @@
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal sealed class MessageWrapper : Ace.IMessage {
     private readonly MessageFactory factory;

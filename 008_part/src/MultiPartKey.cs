@@ -17,11 +17,11 @@ internal struct MultiPartKey : IFieldAccessor {
 		codeRow = reader.ReadLength(false);
 	}
 
-	public void WriteDescription(BinaryIndex index, AttributeMap attributes) {
+	public void Populate(BinaryIndex index, AttributeMap attributes) {
 		attributes.WithOwner(FormatParts(index));
 	}
 
-	public string GetDescription(BinaryIndex index) {
+	public string GetName(BinaryIndex index) {
 		return StringTable.Get(868784625);
 	}
 

@@ -23,7 +23,7 @@ internal sealed class NibbleStringCodec : RecordAccessorBase {
 
 	internal override PropertyStatus GetStatus(ByteStreamReader reader, int index) {
 		if (GetOffset(reader.Clone()) == -1)
-			return PropertyStatus.Missing;
+			return PropertyStatus.Disabled;
 		byte[] data = ReadBytes(reader, index);
 		int position;
 		int written;
@@ -35,19 +35,19 @@ internal sealed class NibbleStringCodec : RecordAccessorBase {
 				throw new InternalErrorException(9570821);
 			length = data[0] & 0xff;
 			if ((length + 1) / 2 >= data.Length)
-				return PropertyStatus.IllegalData;
+				return PropertyStatus.Invalid;
 			position = 1;
 		}
 		char[] chars = new char[(data.Length - position) * 2];
 		written = 0;
 		while (position < data.Length) {
 			int current = data[position++];
-			chars[written++] = encoding.GetChar(current & 15);
-			chars[written++] = encoding.GetChar(current >> 4 & 15);
+			chars[written++] = encoding.ToDigit(current & 15);
+			chars[written++] = encoding.ToDigit(current >> 4 & 15);
 		}
 		for (i = 0; i < length; ++i)
 			if (chars[i] == '\0')
-				return PropertyStatus.IllegalData;
+				return PropertyStatus.Invalid;
 		return PropertyStatus.Ok;
 	}
 
@@ -81,8 +81,8 @@ internal sealed class NibbleStringCodec : RecordAccessorBase {
 		int written = 0;
 		while (position < data.Length) {
 			int current = data[position++];
-			chars[written++] = encoding.GetChar(current & 15);
-			chars[written++] = encoding.GetChar(current >> 4 & 15);
+			chars[written++] = encoding.ToDigit(current & 15);
+			chars[written++] = encoding.ToDigit(current >> 4 & 15);
 		}
 		if (type == typeof(char[])) {
 			char[] result = new char[length];
@@ -135,7 +135,7 @@ internal sealed class NibbleStringCodec : RecordAccessorBase {
 			start = 0;
 		}
 		for (i = 0; i < count; ++i) {
-			nibble = encoding.GetNibble(value[i]);
+			nibble = encoding.FromDigit(value[i]);
 			if (nibble == -1)
 				throw new ArgumentException(string.Format(CultureInfo.CurrentCulture, ExceptionMessages.GetText14(), value[i]));
 			if (nibble < 0 || nibble > 15)

@@ -1,4 +1,4 @@
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal sealed class PackedIntegerField : RangeProperty {
     private readonly long scale;

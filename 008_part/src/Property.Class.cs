@@ -22,7 +22,7 @@ internal sealed class DecimalProperty : TypedPropertyStore
 
 	protected override object ReadValue(byte[] data, object type)
 	{
-		decimal value = codec.Decode(data);
+		decimal value = codec.DecodeDecimal(data);
 
 		if (type == null || type == (object)typeof(decimal))
 		{
@@ -40,7 +40,7 @@ internal sealed class DecimalProperty : TypedPropertyStore
 	protected override void WriteValue(byte[] data, object value)
 	{
 		decimal number = ToDecimal(value);
-		codec.Encode(data, number);
+		codec.EncodeDecimal(data, number);
 	}
 
 	private static decimal ToDecimal(object value)

@@ -20,7 +20,7 @@ sealed class PropertyCollection : Ace.IPropertyInfoCollection, IEnumerable<Ace.I
             var nameIndex = index.FindString(name);
             if (nameIndex == 0)
                 throw new ArgumentNullException(StringTable.sp(868784227), ExceptionMessages.GetText09());
-            var keyRow = locator.OpenTable(index).aai(index, nameIndex);
+            var keyRow = locator.OpenTable(index).FindIndex(index, nameIndex);
             if (keyRow < 0)
                 throw new ArgumentException(string.Format(CultureInfo.CurrentCulture, ExceptionMessages.GetText22(), name), StringTable.sp(868784280));
             var key = new FieldKey(index.GetRow(keyRow));

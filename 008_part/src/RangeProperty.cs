@@ -57,13 +57,13 @@ partial class RangeProperty : NumericPropertyBase
     {
         var length = GetLength(reader.Clone());
         if (length == -1)
-            return PropertyStatus.Missing;
+            return PropertyStatus.Disabled;
         if (length < 1 || length > 64)
             throw new InternalErrorException(9570830);
         var value = ReadBits(reader, index);
         if (!MatchesDefault(value) && rangeMapOffset != 0 && !IsMapped(value, store.ReadRecord(rangeMapOffset)))
             return PropertyStatus.Invalid;
-        return PropertyStatus.Valid;
+        return PropertyStatus.Ok;
     }
 
     internal override object GetValue(ByteStreamReader reader, int index, object type)

@@ -1,4 +1,4 @@
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal struct RecordHeader2 {
     internal readonly long id;

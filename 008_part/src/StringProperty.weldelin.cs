@@ -1,6 +1,6 @@
 using System.IO;
 using System.Text;
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal sealed class StringProperty : FieldValue {
     private string value;
@@ -8,7 +8,7 @@ internal sealed class StringProperty : FieldValue {
     internal StringProperty(MessageFactory2 source, int index) : base(source, index) {
     }
 
-    internal override void InitializeDefaults() {
+    internal override void Reset() {
         this.value = string.Empty;
     }
 

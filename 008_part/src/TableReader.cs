@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using InternalErrorException = Ace.InternalErrorException;
 
-sealed class TableReader : MessageDriverBase
+sealed partial class TableReader : MessageDriverBase
 {
     readonly byte[] data;
     readonly int formatCode;
@@ -304,7 +304,7 @@ sealed class TableReader : MessageDriverBase
         }
     }
 
-    protected override int __n67a8f67e9a6d7227ab5edda0()
+    protected override int GetProtocolType()
     {
         int offset = formatCode < 0 ? 12 : 4;
         return (data[offset] << 24) + (data[offset + 1] << 16) + (data[offset + 2] << 8) + data[offset + 3];

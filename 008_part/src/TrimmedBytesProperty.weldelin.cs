@@ -1,5 +1,5 @@
 using System;
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal sealed class TrimmedBytesProperty : BaseBytesProperty {
     internal TrimmedBytesProperty(TableReader table, BitRecord record, ByteStreamReader reader) : base(table, record, reader) {
@@ -14,7 +14,7 @@ internal sealed class TrimmedBytesProperty : BaseBytesProperty {
         if (this.GetOffset(reader.Clone()) != -1) {
             return this.Interpret(this.TrimAtNull(reader, index));
         }
-        return Ace.PropertyStatus.NotFound;
+        return Ace.PropertyStatus.Disabled;
     }
 
     internal override object GetValueOrDefault(ByteStreamReader reader, int index, object defaultValue) {

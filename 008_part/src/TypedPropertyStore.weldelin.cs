@@ -1,4 +1,4 @@
-using Ace = global::weldelin.Ace;
+using Ace;
 
 internal abstract partial class TypedPropertyStore : RecordAccessorBase {
     protected readonly IPropertyCodec codec;
@@ -20,7 +20,7 @@ internal abstract partial class TypedPropertyStore : RecordAccessorBase {
         if (this.GetOffset(reader.Clone()) != -1) {
             return this.ReadStatus(this.ReadBytes(reader, index));
         }
-        return Ace.PropertyStatus.NotFound;
+        return Ace.PropertyStatus.Disabled;
     }
 
     internal override object GetValue(ByteStreamReader reader, int index, object defaultValue) {

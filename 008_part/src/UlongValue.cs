@@ -278,7 +278,7 @@ internal sealed class ProtocolMessage : IMessage
     internal bool HasContent()
     {
         HeaderInfo header = new HeaderInfo(factory.GetDriver().GetRow(messageIndex));
-        return header.GetTable().HasEntries();
+        return header.GetTable().HasFlags();
     }
 
     object IMessage.GetProperty(string name, int position, object type)
@@ -436,7 +436,7 @@ internal sealed class ProtocolMessage : IMessage
             return PropertyStatus.Invalid;
         }
 
-        return PropertyStatus.Valid;
+        return PropertyStatus.Ok;
     }
 
     internal byte[] ToBytes()
@@ -630,11 +630,11 @@ internal struct KeyIndex : IFieldAccessor
         return version;
     }
 
-    public void AddAttributes(BinaryIndex index, AttributeMap attrs)
+    public void Populate(BinaryIndex index, AttributeMap attrs)
     {
     }
 
-    public string GetTypeName(BinaryIndex index)
+    public string GetName(BinaryIndex index)
     {
         return StringTable.Get(868784180);
     }
@@ -952,12 +952,14 @@ internal sealed class MessagePropertyCollection : IPropertyInfoCollection
 
         AttributeMap kindAttrs = attrs.WithKind(mask.IsEmpty() ? StringTable.Get(868782526) : StringTable.Get(868782475));
 
-        tables.CreateAccessor(header.typeRows, null).ApplyAttributes(kindAttrs, tables.ReadRecord(header.fieldRows));
+        tables.CreateAccessor(header.typeRows, null).WriteAttributes(kindAttrs, tables.ReadRecord(header.fieldRows));
 
         return new PropertyDefinition(name, kindAttrs);
     }
 }
 
+// 006 holds the copy that is built (one assembly): this one stays out.
+#if ACE_008_DUPLICATES
 internal sealed class RijndaelBlockCipher : IRawBuffer, IDisposable
 {
     private readonly RijndaelManaged cipher;
@@ -1012,6 +1014,7 @@ internal sealed class RijndaelBlockCipher : IRawBuffer, IDisposable
         }
     }
 }
+#endif
 
 internal struct EmptyMessageInfo : IMessageInfo
 {
@@ -1050,6 +1053,8 @@ internal struct RecordHeader
     }
 }
 
+// 006 holds the copy that is built (one assembly): this one stays out.
+#if ACE_008_DUPLICATES
 internal struct Crc32
 {
     private readonly uint[] table;
@@ -1223,3 +1228,4 @@ internal struct Crc32
         }
     }
 }
+#endif

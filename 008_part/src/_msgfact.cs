@@ -156,7 +156,7 @@ internal sealed class MessageFactory2 : IMessageFactory
         {
             throw new ArgumentException(ExceptionMessages.GetText12(), StringTable.sp(868784414));
         }
-        MessageFraming.WriteFrame(stream, this.driver.ProtocolType, data);
+        StreamFrameIO.WriteFrame(stream, this.driver.ProtocolType, data);
     }
 
     System.Text.Encoding IMessageFactory.Encoding
@@ -202,7 +202,7 @@ internal sealed class MessageFactory2 : IMessageFactory
     }
     IMessage IMessageFactory.LoadMessage(System.IO.Stream stream)
     {
-        byte[] data = MessageFraming.ReadFrame(stream, this.driver.ProtocolType);
+        byte[] data = StreamFrameIO.ReadFrame(stream, this.driver.ProtocolType);
         if (data == null)
         {
             throw new Ace.InternalErrorException(12724224);
@@ -514,7 +514,7 @@ internal sealed class MessageInfoCollection : IMessageInfoCollection, IEnumerabl
         while (remaining-- > 0)
         {
             int row = table.ReadInt32();
-            if (this.reader.GetTypeEntry(row).rw() == false)
+            if (this.reader.GetTypeEntry(row).IsFlagSet() == false)
             {
                 yield return new MessageInfo(this.reader, row);
             }
@@ -653,13 +653,13 @@ internal abstract class NumericPropertyBase : RecordAccessorBase
         int length = GetLength(reader);
         if (length == -1)
         {
-            return Ace.PropertyStatus.Missing;
+            return Ace.PropertyStatus.Disabled;
         }
         if (length < 1 || length > 64)
         {
             throw new Ace.InternalErrorException(9571072);
         }
-        return Ace.PropertyStatus.None;
+        return Ace.PropertyStatus.Ok;
     }
     protected static object ConvertToType(long value, object type)
     {
@@ -752,9 +752,9 @@ internal sealed class BytesProperty : TypedPropertyStore
 
     protected override PropertyStatus ReadStatus(byte[] data)
     {
-        if (codec.__nc7b023a3adc40c3b9c0b92f2(data) >= 0)
+        if (codec.DecodeInt32(data) >= 0)
         {
-            return Ace.PropertyStatus.None;
+            return Ace.PropertyStatus.Ok;
         }
         return Ace.PropertyStatus.Invalid;
     }
@@ -776,18 +776,18 @@ internal sealed class BytesProperty : TypedPropertyStore
             {
                 throw new ArgumentException(ExceptionMessages.GetText25());
             }
-            codec.__nc7b023a3adc40c3b9c0b92f2(data, (int)number, this.GetContext().ju());
+            codec.EncodeInto(data, (int)number, this.GetContext().ju());
         }
     }
     internal override void WriteAttributes(AttributeMap attributes, ByteStreamReader reader)
     {
         attributes.WithKey(StringTable.sp(868783943));
         attributes.WithSubject(StringTable.sp(868782196));
-        attributes.WithTag(codec.__nc7b023a3adc40c3b9c0b92f2());
+        attributes.WithTag(codec.GetFormatName());
     }
     protected override object ReadValue(byte[] data, object type)
     {
-        int number = codec.__nc7b023a3adc40c3b9c0b92f2(data);
+        int number = codec.DecodeInt32(data);
         if (number < 0)
         {
             throw new System.InvalidOperationException(ExceptionMessages.GetText21());
@@ -843,7 +843,7 @@ internal sealed class RangedProperty : NumericPropertyBase
         int length = this.GetLength(reader.Clone());
         if (length == -1)
         {
-            return Ace.PropertyStatus.Missing;
+            return Ace.PropertyStatus.Disabled;
         }
         if (length < 1 || length > 64)
         {
@@ -859,7 +859,7 @@ internal sealed class RangedProperty : NumericPropertyBase
                 return Ace.PropertyStatus.Invalid;
             }
         }
-        return Ace.PropertyStatus.None;
+        return Ace.PropertyStatus.Ok;
     }
     protected override long ConvertValue(int length, object value)
     {
@@ -1091,7 +1091,7 @@ internal sealed class ExceptionMessages
 
 [System.CodeDom.Compiler.GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
 [System.Diagnostics.DebuggerNonUserCode]
-internal sealed class ResourceStrings
+internal sealed partial class ResourceStrings
 {
 	private static System.Resources.ResourceManager resourceManager;
 	private static System.Globalization.CultureInfo resourceCulture;
