@@ -84,13 +84,13 @@ namespace SoftwareHouse.CrossFire.Common.DataServiceLayer
         }
     }
 
-    public interface IDataServiceCollection : IEnumerable<IDataServiceObject>, IDisposable
+    public interface IDataServiceCollection : IEnumerable<DataServiceObject>, IDisposable
     {
         int Count { get; }
 
         int FullCollectionCount { get; }
 
-        IDataServiceObject this[int index] { get; }
+        DataServiceObject this[int index] { get; }
 
         bool LoadContainerOnEnumeration { get; set; }
     }
@@ -126,9 +126,7 @@ namespace SoftwareHouse.CrossFire.Common.DataServiceLayer
             }
         }
 
-        IDataServiceObject IDataServiceCollection.this[int index] => this[index];
-
-        public IEnumerator<IDataServiceObject> GetEnumerator()
+        public IEnumerator<DataServiceObject> GetEnumerator()
         {
             for (var i = 0; i < _items.Count; i++)
             {

@@ -4,6 +4,7 @@ using System.IO;
 using Ace;
 using NLog;
 using DalvaVan.MasterPanel.Integration.Properties;
+using DalvaVan.MasterPanel.Integration.Interfaces;
 
 namespace DalvaVan.MasterPanel.Integration.Implementation
 {

@@ -10,5 +10,6 @@ namespace DalvaVan.MasterPanel.Integration.Interfaces.EventData
         // ReSharper disable once UnusedMemberInSuper.Global
         // ReSharper disable once UnusedMember.Global
         StateChangeCategory Category { get; }
+        string EventMessage { get; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.IO;
 using NLog;
 
 namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.Config
@@ -8,7 +9,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.Config
     {
         private static readonly ILogger _log = LogManager.GetCurrentClassLogger();
 
-        private static string DefaultPath = "TextProviderFiles\\en";
+        private static string DefaultPath = Path.Combine("TextProviderFiles", "en");
 
         /// <summary>
         /// Gets the root path for the TexProvider files

@@ -21,6 +21,8 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.DataBuilders
                     var areaInfoPanelData = new AreaInfoPanelData
                     {
                         Id = a.AreaId,
+                        EntryTime = a.EntryTime,
+                        ExitTime = a.ExitTime,
                         Name = a.Name == null ? null : textProvider.GetWord(a.Name.Value, "en"),
                         TextWord = a.Name == null ? null : textProvider.GetWord(a.Name.Value, "en"),
                     };

@@ -2,6 +2,7 @@ using System.Linq;
 using DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.DGP;
 using DalvaVan.MasterPanel.Integration.Interfaces;
 using DalvaVan.MasterPanel.Integration.Interfaces.PanelData;
+using DGPType = DalvaVan.MasterPanel.Integration.Interfaces.DGPType;
 
 namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.DataBuilders
 {

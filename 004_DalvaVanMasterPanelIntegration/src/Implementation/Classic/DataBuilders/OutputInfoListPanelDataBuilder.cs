@@ -20,6 +20,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.DataBuilders
                         Id = d.OutputId,
                         EventFlag = d.EventFlag,
                         TimeZone = d.TimeZone,
+                        Invert = d.Invert,
                         InactiveDuringTZ = d.InactiveDuringTZ
                     }).ToList();
             }

@@ -2,6 +2,7 @@ using System.Linq;
 using DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.Zone;
 using DalvaVan.MasterPanel.Integration.Implementation.Classic.TextProvider;
 using DalvaVan.MasterPanel.Integration.Interfaces.PanelData;
+using ZoneTestType = DalvaVan.MasterPanel.Integration.Interfaces.PanelData.ZoneTestType;
 
 namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.DataBuilders
 {

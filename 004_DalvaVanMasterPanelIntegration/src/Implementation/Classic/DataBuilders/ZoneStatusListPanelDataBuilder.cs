@@ -29,7 +29,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.DataBuilders
                     Inhibited =x.Inhibited,
                     SoakTest = x.SoakTest,
                     Changed = x.Changed,
-                    AntiMask = x.Changed
+                    AntiMask = x.AntiMask
                 }).ToList();
             }
 

@@ -26,12 +26,12 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.StateChangedHa
         {
             try
             {
-                int year = GetProperty(message, PropertyNames.Year, 0);
-                int month = GetProperty(message, PropertyNames.Month, 0);
-                int day = GetProperty(message, PropertyNames.Day, 0);
-                int hour = GetProperty(message, PropertyNames.Hour, 0);
-                int minute = GetProperty(message, PropertyNames.Minute, 0);
-                int second = GetProperty(message, PropertyNames.Second, 0);
+                int year = GetProperty<int>(message, PropertyNames.Year, 0);
+                int month = GetProperty<int>(message, PropertyNames.Month, 0);
+                int day = GetProperty<int>(message, PropertyNames.Day, 0);
+                int hour = GetProperty<int>(message, PropertyNames.Hour, 0);
+                int minute = GetProperty<int>(message, PropertyNames.Minute, 0);
+                int second = GetProperty<int>(message, PropertyNames.Second, 0);
                 
                 DateTime eventDate = new DateTime(year, month, day, hour, minute,second);
                 

@@ -1,7 +1,6 @@
 using System;
 using Ace;
 using Ace.Ats;
-using Ace.Message;
 using DalvaVan.MasterPanel.Integration.MessageProcessors.CommandProcessors;
 using NLog;
 
@@ -90,7 +89,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         {
             try
             {
-                return true;
+                return msg.Info.Id != "status" || (StatusMessageCode) (int) msg.GetProperty("code", 0, typeof(int)) == StatusMessageCode.ACK;
             }
             catch (Exception ex)
             {

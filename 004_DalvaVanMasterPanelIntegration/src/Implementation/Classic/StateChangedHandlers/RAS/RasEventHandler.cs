@@ -28,7 +28,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.StateChangedHa
         {
             base.HandleStateChange(message, onPanelEventData);
 
-            int rasId = GetProperty(message, RAS, 0);
+            int rasId = GetProperty<int>(message, RAS, 0);
             Log.Info($"Retrieved RAS {rasId} from incoming state change message");
 
             var eventData = new RASPanelEventData(message.Info.Id)
@@ -61,8 +61,8 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.StateChangedHa
         {
             base.HandleStateChange(message, onPanelEventData);
 
-            int rasId = GetProperty(message, RAS, 0);
-            int userId = GetProperty(message, User, 0);
+            int rasId = GetProperty<int>(message, RAS, 0);
+            int userId = GetProperty<int>(message, User, 0);
             Log.Info($"Retrieved RAS # {rasId} User # {userId} from incoming state change message");
 
             onPanelEventData?.Invoke(new RASUserPanelEventData(message.Info.Id)

@@ -43,7 +43,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.StateChangedHa
         {
             base.HandleStateChange(message, onPanelEventData);
 
-            int zoneId = GetProperty(message, Zone, 0);
+            int zoneId = GetProperty<int>(message, Zone, 0);
             Log.Info($"Retrieved Zone {zoneId} from incoming state change message");
 
             onPanelEventData?.Invoke(new ZonePanelEventData(message.Info.Id)
