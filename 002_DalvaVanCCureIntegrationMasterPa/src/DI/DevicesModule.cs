@@ -30,7 +30,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.DI
 
             builder
                 .Register(c => new ClassicMasterPanelDevice(c.Resolve<IMessageFactoryProvider>(),
-                    GetReconnectTimeout())).Keyed<IMasterPanelDevice>(MasterPanelType.ClassicSiPass);
+                    GetReconnectTimeout())).Keyed<IMasterPanelDevice>(MasterPanelType.Classic);
 
             // This is the Default Zone name Provider and is registered as a named instance as we do 
             // optionally allow the user to change the ZoneNameProvider by dropping in a new dll. 
@@ -61,11 +61,11 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.DI
                 .InstancePerDependency();            
 
             builder
-                .Register(c => new MasterPanelController(c.ResolveKeyed<IMasterPanelDevice>(MasterPanelType.ClassicSiPass),
+                .Register(c => new MasterPanelController(c.ResolveKeyed<IMasterPanelDevice>(MasterPanelType.Classic),
                                                         c.Resolve<IPanelSynchronizer>(),
                                                         c.Resolve<IEnumerable<IStateChangedProcessor>>(),
                                                         c.Resolve<IEnumerable<IJournalWriter>>()))
-                .Keyed<MasterPanelController>(MasterPanelType.ClassicSiPass);
+                .Keyed<MasterPanelController>(MasterPanelType.Classic);
 
             builder
                .Register(c => new MasterPanelSynchronizer(GetZoneNameProvider(c),GetAreaNameProvider(c)))

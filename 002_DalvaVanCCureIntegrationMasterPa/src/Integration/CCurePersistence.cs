@@ -38,7 +38,27 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             }
         }
 
-        public static DataServiceCollection FindObjects(Type objType, string queryString, Object[] parameters)
+        public static void CreateAndSave<T>(Action<T> setProperties) where T : BaseObject, new()
+        {
+            lock (_lock)
+            {
+                try
+                {
+                    using (var dso = new T())
+                    {
+                        setProperties(dso);
+                        ClientServerConnection.Instance.PersistObject(dso, null);
+                    }
+                }
+                catch (Exception e)
+                {
+                    _logger.Error(e, $"Exception thrown attempting to create an object of type {typeof(T).Name}");
+                    throw;
+                }
+            }
+        }
+
+        public static DataServiceCollection FindObjects(Type objType, string queryString, params Object[] parameters)
         {
             try
             {

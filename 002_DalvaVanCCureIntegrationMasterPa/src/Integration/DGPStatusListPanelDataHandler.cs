@@ -2,7 +2,7 @@ using System;
 using DalvaVan.CCureIntegration.MasterPanel.Objects;
 using DalvaVan.CCureIntegration.MasterPanel.Objects.Helpers;
 using DalvaVan.MasterPanel.Integration.Interfaces.PanelData;
-using DalvaVan.MasterPanel.Server.Integration;
+using DalvaVan.CCureIntegration.MasterPanel.Server.Integration;
 using NLog;
 using SoftwareHouse.CrossFire.Common.DataServiceLayer;
 
@@ -20,7 +20,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                 {
                     // Check if we already have a record
                     using (var items = CCurePersistence.FindObjects(typeof (MasterPanelDGP),
-                        "PanelId = ? AND DgpId = ?", panel.ObjectID, dgp.Id))
+                        "PanelId = ? AND DGPId = ?", panel.ObjectID, dgp.Id))
                     {
                         if (items != null)
                         {

@@ -142,12 +142,12 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             switch (GetPanelOnlineState(panelObjId))
             {
                 case OnlineState.Offline:
-                    areaState = MasterPanelAreaState.PanelOffline;
+                    areaState = MasterPanelAreaState.Unknown;
                     break;
 
                 default:
                     {
-                        areaState = MasterPanelAreaState.Normal;
+                        areaState = MasterPanelAreaState.Disarmed;
 
                         switch (updateInfo.PanelEventData.EventMessage)
                         {
@@ -162,16 +162,16 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                             case "change-of-state:area-disarmed-after-during-alarm":
                             case "change-of-state:area-disarmed":
                             case "change-of-state:burglar-cancel":
-                                areaState = MasterPanelAreaState.Normal;
+                                areaState = MasterPanelAreaState.Disarmed;
                                 break;
 
                             case "change-of-state:area-secured-partset":
-                                areaState = MasterPanelAreaState.Engineer;
+                                areaState = MasterPanelAreaState.PartArmed;
                                 break;
 
                             case "change-of-state:exit-area-fault":
                             case "change-of-state:exit-fault":
-                                areaState = MasterPanelAreaState.Stress;
+                                areaState = MasterPanelAreaState.ExitFault;
                                 break;
                         }
                         break;
@@ -195,17 +195,17 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             switch (GetPanelOnlineState(panelObjId))
             {
                 case OnlineState.Offline:
-                    areaState = MasterPanelAreaState.PanelOffline;
+                    areaState = MasterPanelAreaState.Unknown;
                     break;
 
                 default:
                     {
-                        areaState = MasterPanelAreaState.Normal;
+                        areaState = MasterPanelAreaState.Disarmed;
 
                         switch (updateInfo.PanelEventData.EventMessage)
                         {
                             case "change-of-state:area-entry-timer-started":
-                                areaState = MasterPanelAreaState.EntryDelay;
+                                areaState = MasterPanelAreaState.InEntry;
                                 break;
                         }
                         break;

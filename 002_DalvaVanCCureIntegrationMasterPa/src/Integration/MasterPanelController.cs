@@ -16,6 +16,8 @@ using System.Threading.Tasks;
 
 namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
 {
+    using MasterPanel = DalvaVan.CCureIntegration.MasterPanel.Objects.MasterPanel;
+
     // This class (and it's associated instances) manages a Master Panel comms session and instance (IMasterPanelDevice)
     public class MasterPanelController
     {
@@ -105,7 +107,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
 
         private void OnPanelConnectionStatusChanged(ConnectionStatus status)
         {
-            PropertyChanges pc = PanelObject.UpdateCommsAndOnlineStates(status == ConnectionStatus.Connected ? CommState.Online : CommState.Offline);
+            PropertyChanges pc = PanelObject.UpdateCommsAndOnlineStates(status == ConnectionStatus.Connected ? CommState.Normal : CommState.Offline);
             if (pc != null)
             {
                 _logger.Info(string.Format("Saving updated panel object {0} Panel Id: {1} CommState: {2} OnlineState: {3}",
@@ -132,7 +134,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
 
             if (_stateChangeProcessors.TryGetValue(updatedEntity.PanelEventData.Category, out var processor))
             {
-                if (processor.Process(PanelObject, updatedEntity) == StateChangeOutcome.Fail)
+                if (processor.Process(PanelObject, updatedEntity) == ProcessResult.Failure)
                 {
                     _logger.Error($"Failed to update CCure object relating to updated entity. Category: {updatedEntity.PanelEventData.Category} Chaged Data Type: {updatedEntity.GetType()}");
                 }

@@ -23,7 +23,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             panelDGP.PanelId = panel.PanelId;
             panelDGP.Name = $"DGP #{dgp.Id}";
             panelDGP.MasterPanelObjectKey = panel.ObjectKey;
-            panelDGP.DGPType = dgp.DGPType;
+            panelDGP.DGPType = (DGPType)dgp.DGPType;
             panelDGP.Poll = dgp.Poll;
             panelDGP.AcpoArea = dgp.AcpoArea ?? -1;
             panelDGP.EfBatteryTest = dgp.EfBatteryTest;
@@ -154,7 +154,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
 
             if (current != null)
             {
-                if (panelDGP.DGPType != current.DGPType)
+                if (panelDGP.DGPType != (DGPType)current.DGPType)
                 {
                     changes.Add($"DGPType", current.DGPType);
                 }

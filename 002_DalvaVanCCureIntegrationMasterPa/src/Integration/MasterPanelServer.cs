@@ -807,7 +807,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             try
             {
                 _logger.Debug("Resolving DeviceController from autofac scope.");
-                var controller = ServiceLocator.Resolve<MasterPanelController, MasterPanelType>(MasterPanelType.ZX88);
+                var controller = ServiceLocator.Resolve<MasterPanelController, MasterPanelType>(MasterPanelType.Classic);
                 controller.PanelObject = newDevice;
                 return controller;
             }
@@ -857,7 +857,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                 dgp.Name = newPanel.Name + " DGP16";
                 dgp.PanelId = newPanel.ObjectID;
                 dgp.DGPId = MasterPanel.PanelDGPId;
-                dgp.DGPType = DGPType.ZX595; // -1
+                dgp.DGPType = DGPType.Unknown; // -1
             });
         }
 
@@ -1042,8 +1042,8 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                 // Remove the controller and stop comms
                 var controllerForDevice = GetExistingControllerForDevice(objectDeleted);
                 // device no longer exists so stop it
-                controllerForDevice?.Stop();
                 _controllers.Remove(controllerForDevice);
+                controllerForDevice?.Stop();
             }
             else
             {

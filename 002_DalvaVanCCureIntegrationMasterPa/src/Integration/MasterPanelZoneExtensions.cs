@@ -48,8 +48,8 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             panelZone.SoakTest = zoneStatus.SoakTest;
             panelZone.Changed = zoneStatus.Changed;
             panelZone.AntiMask = zoneStatus.AntiMask;
-            panelZone.CurrentStatus = zoneStatus.CurrentStatus;
-            panelZone.LatchedStatus = zoneStatus.LatchedStatus;
+            panelZone.CurrentStatus = (CurrentZoneState)zoneStatus.CurrentStatus;
+            panelZone.LatchedStatus = (ZoneLatchedState)zoneStatus.LatchedStatus;
         }
 
         public static PropertyChanges GetPropertyChanges(this MasterPanelZone panelZone, MasterPanel panel, ZoneInfoPanelData current, IZoneNameProvider zoneNameProvider)
@@ -177,16 +177,16 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             switch (updateInfo.PanelEventData.EventMessage)
             {
                 case "change-of-state:short-supervision":
-                    newSupState = ZoneSupervisionState.ShortCircuit;
+                    newSupState = ZoneSupervisionState.ShortSupervision;
                     break;
                 case "change-of-state:input-mask":
-                    newSupState = ZoneSupervisionState.CommunicationFailure;
+                    newSupState = ZoneSupervisionState.InputMask;
                     break;
                 case "change-of-state:input-fault":
-                    newSupState = ZoneSupervisionState.CutCircuit;
+                    newSupState = ZoneSupervisionState.InputFault;
                     break;
                 case "change-of-state:zone-in-mask-trouble":
-                    newSupState = ZoneSupervisionState.ZoneMaskTrouble;
+                    newSupState = ZoneSupervisionState.MaskTrouble;
                     break;
 
                 case "change-of-state:input-fault-restore":

@@ -2,7 +2,7 @@ using System;
 using DalvaVan.CCureIntegration.MasterPanel.Objects;
 using DalvaVan.CCureIntegration.MasterPanel.Objects.Helpers;
 using DalvaVan.MasterPanel.Integration.Interfaces.PanelData;
-using DalvaVan.MasterPanel.Server.Integration;
+using DalvaVan.CCureIntegration.MasterPanel.Server.Integration;
 using NLog;
 using SoftwareHouse.CrossFire.Common.DataServiceLayer;
 

@@ -1,5 +1,5 @@
 using DalvaVan.MasterPanel.Integration.Interfaces.PanelData;
-using DalvaVan.MasterPanel.Server.Integration;
+using DalvaVan.CCureIntegration.MasterPanel.Server.Integration;
 using NLog;
 using SoftwareHouse.CrossFire.Common.DataServiceLayer;
 

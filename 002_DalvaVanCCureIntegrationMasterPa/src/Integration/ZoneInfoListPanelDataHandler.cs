@@ -3,7 +3,7 @@ using DalvaVan.CCureIntegration.MasterPanel.Objects;
 using DalvaVan.CCureIntegration.MasterPanel.Objects.Helpers;
 using DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Interfaces;
 using DalvaVan.MasterPanel.Integration.Interfaces.PanelData;
-using DalvaVan.MasterPanel.Server.Integration;
+using DalvaVan.CCureIntegration.MasterPanel.Server.Integration;
 using NLog;
 using SoftwareHouse.CrossFire.Common.DataServiceLayer;
 

@@ -4,6 +4,6 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Interfaces
     {
         Success = 0,
         Success_CCureObjectChanged = 1,
-        Failure = 0,
+        Failure = 2,
     }
 }

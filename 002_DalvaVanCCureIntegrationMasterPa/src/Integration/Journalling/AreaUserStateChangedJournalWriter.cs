@@ -65,7 +65,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Journalling
 
                     
                     // write the journal message
-                    JournalWriter.Write(area, eventData.ReportedDateTime, CrossFire.Journalling.ActionTypes.TextMessage, area.Name, message);
+                    JournalWriter.Write(area, eventData.ReportedDateTime, Objects.Journalling.MasterClassicJournalFormatBase.TAG_TextMessage, area.Name, message);
                 }
                 catch (Exception e)
                 {

@@ -35,8 +35,8 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Journalling
             }
 
             var dgpId = eventData.DGPId;
-            var sirenType = dgpSirenMonitorFailEventData != null ? dgpSirenMonitorFailEventData.SirenType : default(int?);
-            var fuseType = dgpFuseFailEventData != null ? dgpFuseFailEventData.FuseType : default(int?);
+            var sirenType = dgpSirenMonitorFailEventData != null ? (int?)dgpSirenMonitorFailEventData.SirenType : default(int?);
+            var fuseType = dgpFuseFailEventData != null ? (int?)dgpFuseFailEventData.FuseType : default(int?);
             bool sireneMessageRequired;
             if (sirenType != null && sirenType > 0)
             {
@@ -97,7 +97,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Journalling
                     }
 					
                     // write the journal message
-                    JournalWriter.Write(dgp, eventData.ReportedDateTime, CrossFire.Journalling.ActionTypes.TextMessage, dgp.Name, message);
+                    JournalWriter.Write(dgp, eventData.ReportedDateTime, Objects.Journalling.MasterClassicJournalFormatBase.TAG_TextMessage, dgp.Name, message);
                 }
                 catch (Exception e)
                 {

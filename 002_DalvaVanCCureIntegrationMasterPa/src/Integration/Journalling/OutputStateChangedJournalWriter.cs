@@ -36,7 +36,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Journalling
             }
 
             var outputId = outputPanelEventData.OutputId;
-            using (var collection = CCurePersistence.FindObjects(typeof(MasterPanelOutput), "PanelId = ? AND Output = ?", panelId, outputId))
+            using (var collection = CCurePersistence.FindObjects(typeof(MasterPanelOutput), "PanelId = ? AND OutputId = ?", panelId, outputId))
             {
                 if (collection == null)
                 {
@@ -59,7 +59,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Journalling
                     var parts = outputPanelEventData.EventMessage.Split(':');
                     var state = parts.Length > 1 ? parts[1] : parts[0];
 
-                    JournalWriter.Write(foundOutput, outputPanelEventData.ReportedDateTime, "TextMessage", foundOutput.Name, "OOutput " + foundOutput.Name + " is now " + state);
+                    JournalWriter.Write(foundOutput, outputPanelEventData.ReportedDateTime, "TextMessage", foundOutput.Name, "Output " + foundOutput.Name + " is now " + state);
                 }
                 catch (Exception ex)
                 {

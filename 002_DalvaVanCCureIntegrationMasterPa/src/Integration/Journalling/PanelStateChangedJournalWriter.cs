@@ -34,7 +34,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Journalling
                 return;
             }
 
-            using (var collection = CCurePersistence.FindObjects(typeof(Objects.MasterPanel), "PanelId = ?", panelId))
+            using (var collection = CCurePersistence.FindObjects(typeof(Objects.MasterPanel), "ObjectID = ?", panelId))
             {
                 if (collection == null)
                 {

@@ -64,7 +64,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Journalling
                     var message = $"RAS {ras.Name} is now in {eventText} {(!userOrNull.HasValue ? string.Empty : $"by userId {userOrNull}")}";
                  
                     // write the journal message
-                    JournalWriter.Write(ras, eventData.ReportedDateTime, CrossFire.Journalling.ActionTypes.TextMessage, ras.Name, message);
+                    JournalWriter.Write(ras, eventData.ReportedDateTime, Objects.Journalling.MasterClassicJournalFormatBase.TAG_TextMessage, ras.Name, message);
                 }
                 catch (Exception e)
                 {

@@ -64,7 +64,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Journalling
                     var message = $"Zone {zone.Name} is now in {eventText}";
 
                     // write the journal message
-                    JournalWriter.Write(zone, eventData.ReportedDateTime, CrossFire.Journalling.ActionTypes.TextMessage, zone.Name, message);
+                    JournalWriter.Write(zone, eventData.ReportedDateTime, Objects.Journalling.MasterClassicJournalFormatBase.TAG_TextMessage, zone.Name, message);
                 }
                 catch (Exception e)
                 {

@@ -4,7 +4,7 @@ using DalvaVan.CCureIntegration.MasterPanel.Objects.Helpers;
 using DalvaVan.CCureIntegration.MasterPanel.Server.Integration.Interfaces;
 using DalvaVan.MasterPanel.Integration.Interfaces.EventData;
 using DalvaVan.MasterPanel.Integration.Interfaces.UpdatedPanelEntity;
-using DalvaVan.MasterPanel.Server.Integration;
+using DalvaVan.CCureIntegration.MasterPanel.Server.Integration;
 using NLog;
 
 namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
@@ -19,7 +19,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
             _areaNameProvider = areaNameProvider;
         }
 
-        public StateChangeCategory SupportedCategory { get { return StateChangeCategory.AreaUsers; } }
+        public StateChangeCategory SupportedCategory { get { return StateChangeCategory.AreaUser; } }
 
         public ProcessResult Process(Objects.MasterPanel panel, IUpdatedPanelEntity data)
         {
@@ -39,7 +39,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
                 return CCurePersistence.UpdateArea(panel.ObjectID, updated.AreaInfo.Id, (area) =>
                 {
                     return area.GetPropertyChanges(panel, updated.AreaInfo, _areaNameProvider).Merge(area.GetPropertyChanges(updated.AreaStatus)).Merge(area.GetAreaStateChange(panel.ObjectID, updated));
-                }) ? ProcessResult.Success : ProcessResult.Failed;
+                }) ? ProcessResult.Success : ProcessResult.Failure;
             }
             catch (Exception tan)
             {

@@ -32,7 +32,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
                 var zoneResult = CCurePersistence.UpdateZone(panel.ObjectID, updated.ZoneInfo.Id, zone => zone.GetPropertyChanges(panel, updated.ZoneInfo, _zoneNameProvider).Merge(zone.GetPropertyChanges(updated.ZoneStatus)));
                 var areaResult = CCurePersistence.UpdateArea(panel.ObjectID, updated.AreaInfo.Id, area => area.GetPropertyChanges(panel, updated.AreaInfo, _areaNameProvider).Merge(area.GetPropertyChanges(updated.AreaStatus)));
 
-                return zoneResult || areaResult ? ProcessResult.Changed : ProcessResult.Success;
+                return zoneResult || areaResult ? ProcessResult.Success_CCureObjectChanged : ProcessResult.Success;
             }
             catch (Exception e)
             {

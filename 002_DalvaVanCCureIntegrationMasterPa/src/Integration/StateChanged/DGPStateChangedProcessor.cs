@@ -23,7 +23,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
 
                 var result = CCurePersistence.UpdateDGP(panel.ObjectID, updated.DGPStatus.Id, dgp => dgp.GetPropertyChanges(updated.DGPInfo).Merge(dgp.GetPropertyChanges(updated.DGPStatus)));
 
-                return result ? ProcessResult.Changed : ProcessResult.Success;
+                return result ? ProcessResult.Success_CCureObjectChanged : ProcessResult.Success;
             }
             catch (Exception e)
             {

@@ -25,7 +25,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
                     output => output.GetPropertyChanges(updated.OutputInfo)
                         .Merge(output.GetPropertyChanges(updated.OutputStatus)));
 
-                return result ? ProcessResult.Changed : ProcessResult.Success;
+                return result ? ProcessResult.Success_CCureObjectChanged : ProcessResult.Success;
             }
             catch (Exception e)
             {

@@ -27,7 +27,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
 
             _log.Info($"Received SystemUpdatedPanelEntity: Event {updated.PanelEventData.GetType()}");
 
-            _journalWriter.Write(panel.PanelId, updated);
+            _journalWriter.Write(panel.ObjectID, updated);
 
             return ProcessResult.Success;
         }

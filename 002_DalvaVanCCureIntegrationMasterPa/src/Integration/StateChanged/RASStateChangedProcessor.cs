@@ -23,7 +23,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
 
                 var result = CCurePersistence.UpdateRAS(panel.ObjectID, updated.RASStatus.Id, ras => ras.GetPropertyChanges(updated.RASInfo).Merge(ras.GetPropertyChanges(updated.RASStatus)).Merge(ras.GetDuressCodeEntered(updated)));
 
-                return result ? ProcessResult.Changed : ProcessResult.Success;
+                return result ? ProcessResult.Success_CCureObjectChanged : ProcessResult.Success;
             }
             catch (Exception e)
             {

@@ -31,7 +31,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration.StateChanged
 
                 var result = CCurePersistence.UpdateZone(panel.ObjectID, updated.ZoneInfo.Id, z => z.GetPropertyChanges(panel, updated.ZoneInfo, _zoneNameProvider).Merge(z.GetPropertyChanges(updated.ZoneStatus)).Merge(z.GetSupervisionStateChanges(updated)));
 
-                return result ? ProcessResult.Changed : ProcessResult.Success;
+                return result ? ProcessResult.Success_CCureObjectChanged : ProcessResult.Success;
             }
             catch (Exception e)
             {
