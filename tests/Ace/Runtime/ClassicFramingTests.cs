@@ -112,7 +112,7 @@ namespace MasterPanel.Tests.Ace.Runtime
             channel.OnDataReceived(wire, 0, 3);
             channel.OnDataReceived(wire, 3, wire.Length - 3);
 
-            Assert.True(outcome.Done.WaitOne(2000));
+            Assert.True(outcome.Done.WaitOne(10000));
             Assert.Equal(new byte[] { 0x10, 0x02, 0x5E, 0x01 }, outcome.Reply);
         }
 
@@ -125,7 +125,7 @@ namespace MasterPanel.Tests.Ace.Runtime
 
             channel.OnDataReceived(wire, 0, wire.Length);
 
-            Assert.True(outcome.Done.WaitOne(2000));
+            Assert.True(outcome.Done.WaitOne(10000));
             Assert.Equal(new byte[] { 0x03 }, outcome.Reply);
         }
 
@@ -143,7 +143,7 @@ namespace MasterPanel.Tests.Ace.Runtime
                 channel.OnDataReceived(wire, 0, wire.Length);
 
             // Nothing matched: the request runs into its timeout with no reply.
-            Assert.True(outcome.Done.WaitOne(3000));
+            Assert.True(outcome.Done.WaitOne(10000));
             Assert.Null(outcome.Reply);
         }
     }

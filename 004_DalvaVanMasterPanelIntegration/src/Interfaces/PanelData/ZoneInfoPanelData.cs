@@ -71,6 +71,6 @@ namespace DalvaVan.MasterPanel.Integration.Interfaces.PanelData
             ZoneType = null;
         }
 
-        public string AssignedAreasString => string.Join(",", AssignedAreas);
+        public string AssignedAreasString => AssignedAreas == null ? null : string.Join(",", AssignedAreas);
     }
 }
