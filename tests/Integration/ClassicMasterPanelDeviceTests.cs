@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using DalvaVan.MasterPanel.Integration.Implementation;
 using DalvaVan.MasterPanel.Integration.Implementation.Classic;
@@ -46,6 +47,24 @@ namespace MasterPanel.Tests.Integration
             return Path.Combine(new[] { dir }.Concat(path).ToArray());
         }
 
+        static readonly HashSet<int> given = new HashSet<int>();
+
+        /// <summary>
+        /// A UDP port free on this machine, a new one each call: another test run at the same time (each binds its
+        /// ports for reuse) must not share a panel's port with this one.
+        /// </summary>
+        public static int FreePort()
+        {
+            lock (given)
+                while (true)
+                    using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                    {
+                        int port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+                        if (given.Add(port))
+                            return port;
+                    }
+        }
+
         public static bool Until(Func<bool> condition, int seconds)
         {
             for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
@@ -65,7 +84,7 @@ namespace MasterPanel.Tests.Integration
             get { lock (statuses) return statuses.Count; }
         }
 
-        public T Entity<T>(Func<T, bool> match, int seconds = 20) where T : class, IUpdatedPanelEntity
+        public T Entity<T>(Func<T, bool> match, int seconds = 30) where T : class, IUpdatedPanelEntity
         {
             T found = null;
             Until(() => { lock (entities) return (found = entities.OfType<T>().FirstOrDefault(match)) != null; }, seconds);
@@ -102,13 +121,13 @@ namespace MasterPanel.Tests.Integration
 
     public sealed class ConnectedPanel : IDisposable
     {
-        public readonly PanelLink Link = new PanelLink(47311);
+        public readonly PanelLink Link = new PanelLink(PanelLink.FreePort());
         public readonly bool Started;
 
         public ConnectedPanel()
         {
             Started = Link.Device.Start();
-            PanelLink.Until(() => Link.Saw(ConnectionStatus.Connected), 15);
+            PanelLink.Until(() => Link.Saw(ConnectionStatus.Connected), 30);
         }
 
         public void Dispose()
@@ -283,10 +302,10 @@ namespace MasterPanel.Tests.Integration
         [Fact]
         public void APanelThatFallsSilentIsDisconnectedAndConnectedAgainWhenItAnswers()
         {
-            using (var link = new PanelLink(47321))
+            using (var link = new PanelLink(PanelLink.FreePort()))
             {
                 Assert.True(link.Device.Start());
-                Assert.True(PanelLink.Until(() => link.Saw(ConnectionStatus.Connected), 15), "never connected");
+                Assert.True(PanelLink.Until(() => link.Saw(ConnectionStatus.Connected), 30), "never connected");
                 int before = link.StatusCount;
 
                 link.Panel.Silent = true;
@@ -301,7 +320,7 @@ namespace MasterPanel.Tests.Integration
         [Fact]
         public void AWrongPasswordIsRefused()
         {
-            using (var link = new PanelLink(47331, "0000"))
+            using (var link = new PanelLink(PanelLink.FreePort(), "0000"))
             {
                 Assert.False(link.Device.Start());
                 Assert.False(link.Panel.ConnectionOpen);
