@@ -28,6 +28,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
                 {
                     this["FolderID"] = collection[0]["ObjectID"];
                 }
+                collection.Dispose();
             }
 
             base.Validate();
@@ -88,11 +89,11 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
                 collection.Dispose();
             }
 
-            LoadIntoContainer<MasterPanelArea>("PanelId = ?", new object[] { ObjectID });
-            LoadIntoContainer<MasterPanelZone>("PanelId = ?", new object[] { ObjectID });
-            LoadIntoContainer<MasterPanelRAS>("PanelId = ?", new object[] { ObjectID });
-            LoadIntoContainer<MasterPanelDGP>("PanelId = ?", new object[] { ObjectID });
-            LoadIntoContainer<MasterPanelOutput>("PanelId = ?", new object[] { ObjectID });
+            LoadIntoContainer<MasterPanelArea>("PanelId = ?", new object[] { ObjectID }, true);
+            LoadIntoContainer<MasterPanelZone>("PanelId = ?", new object[] { ObjectID }, true);
+            LoadIntoContainer<MasterPanelRAS>("PanelId = ?", new object[] { ObjectID }, true);
+            LoadIntoContainer<MasterPanelDGP>("PanelId = ?", new object[] { ObjectID }, true);
+            LoadIntoContainer<MasterPanelOutput>("PanelId = ?", new object[] { ObjectID }, true);
 
             base.Delete();
         }
