@@ -46,12 +46,18 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
 						var container = ClientServerConnection.Instance.FindCollection(typeof (ActionItem), "SourceID = ? and SourceType = ?", new object[] {(int) this.ObjectKey.Values[0], this.ObjectKey.ClassType.FullName}) as IDataServiceCollection;
 						if (container != null)
 						{
-							container.LoadContainerOnEnumeration = false;
-							foreach (IDataServiceObject item in container)
+							try
 							{
-								Container.Add(item);
+								container.LoadContainerOnEnumeration = false;
+								foreach (IDataServiceObject item in container)
+								{
+									Container.Add(item);
+								}
 							}
-							container.Dispose();
+							finally
+							{
+								container.Dispose();
+							}
 						}
 					}
 					catch (ArgumentException)
@@ -74,12 +80,18 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
 	        var container = ClientServerConnection.Instance.FindCollection(typeof(ActionItem), "SourceID = ? and SourceType = ?", new object[] {(int) this.ObjectKey.Values[0], this.ObjectKey.ClassType.FullName}) as IDataServiceCollection;
             if (container != null)
             {
-                foreach (DataServiceObject item in container)
+                try
                 {
-                    item.MarkForDeletion = true;
-                    Container.Add(item); // Force save of referenced ActionItems
+                    foreach (DataServiceObject item in container)
+                    {
+                        item.MarkForDeletion = true;
+                        Container.Add(item); // Force save of referenced ActionItems
+                    }
                 }
-                container.Dispose();
+                finally
+                {
+                    container.Dispose();
+                }
             }
 
             base.Delete();
