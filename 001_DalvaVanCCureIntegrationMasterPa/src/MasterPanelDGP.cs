@@ -41,12 +41,18 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
                         IDataServiceCollection collection = ClientServerConnection.Instance.FindCollection(typeof(SoftwareHouse.CrossFire.Common.Objects.ActionItem), "SourceID = ? and SourceType = ?", new object[] { (int)((object[])this.ObjectKey.Values)[0], this.ObjectKey.ClassType.FullName }) as IDataServiceCollection;
                         if (collection != null)
                         {
-                            collection.LoadContainerOnEnumeration = false;
-                            foreach (IDataServiceObject obj in (System.Collections.Generic.IEnumerable<DataServiceObject>)collection)
+                            try
                             {
-                                this.Container.Add(obj);
+                                collection.LoadContainerOnEnumeration = false;
+                                foreach (IDataServiceObject obj in (System.Collections.Generic.IEnumerable<DataServiceObject>)collection)
+                                {
+                                    this.Container.Add(obj);
+                                }
                             }
-                            collection.Dispose();
+                            finally
+                            {
+                                collection.Dispose();
+                            }
                         }
                     }
                     catch (ArgumentException)
@@ -125,7 +131,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
         {
             get
             {
-                return GetIntPropertyVal("PanelId", 0x1);
+                return GetIntPropertyVal("PanelId", 0);
             }
             set
             {
