@@ -53,12 +53,18 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
 						IDataServiceCollection collection = ClientServerConnection.Instance.FindCollection(typeof(ActionItem), "SourceID = ? and SourceType = ?", new object[] { (int)ObjectKey.Values[0], ObjectKey.ClassType.FullName }) as IDataServiceCollection;
 						if (collection != null)
 						{
-							collection.LoadContainerOnEnumeration = false;
-							foreach (IDataServiceObject i in collection)
+							try
 							{
-								Container.Add(i);
+								collection.LoadContainerOnEnumeration = false;
+								foreach (IDataServiceObject i in collection)
+								{
+									Container.Add(i);
+								}
 							}
-							collection.Dispose();
+							finally
+							{
+								collection.Dispose();
+							}
 						}
 					}
 					catch(ArgumentException)
