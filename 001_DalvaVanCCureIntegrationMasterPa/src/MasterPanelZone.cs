@@ -184,9 +184,8 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
         {
 			get
 			{
-				// The getter falls back to 1, while the column's declared default is 0, so the two
-				// paths can give different values when nothing has been set.
-				return GetIntPropertyVal("PanelId", 1);
+				// The getter falls back to 0, which matches the column's declared default.
+				return GetIntPropertyVal("PanelId", 0);
 			}
 			set
 			{
