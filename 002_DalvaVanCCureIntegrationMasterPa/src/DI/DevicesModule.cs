@@ -156,7 +156,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.DI
             }
             catch(Exception e)
             {
-                _log.Error("Unable to retrieve the AreaNameProvider setting or resolve the object specified there. Reverting to Default AreaNameProvider (Area Name only)");
+                _log.Error(e, "Unable to retrieve the AreaNameProvider setting or resolve the object specified there. Reverting to Default AreaNameProvider (Area Name only)");
             }
 
             _log.Info("Using Default AreaNameProvider");
