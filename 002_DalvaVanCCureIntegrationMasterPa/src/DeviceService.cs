@@ -140,11 +140,18 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server
                     {
                         lock (_lock)
                         {
+                            if (_connectTimer == null)
+                            {
+                                return;
+                            }
+
                             _logger.Info("ConnectTimer fired - attempting to connect to the server.");
                             if (ConnectAndStartProcess())
                             {
                                 _logger.Info("Connection secured. Cancelling retries");
                                 _connectTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                                _connectTimer.Dispose();
+                                _connectTimer = null;
                             }
                         }
                     }, null, 1000, 1000);
