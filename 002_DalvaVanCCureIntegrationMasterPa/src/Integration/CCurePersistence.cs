@@ -33,7 +33,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             }
             catch (Exception e)
             {
-                _logger.Error(e, "Exception thrown updating stored MasterPanel (ObjectID: {PairSettings.ObjectID}) ObjectKey: {changes.ObjectKey}");
+                _logger.Error(e, $"Exception thrown updating stored object (ObjectKey: {changes.ObjectKey})");
                 throw;
             }
         }
@@ -126,7 +126,10 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                             try
                             {
                                 dso.MarkForDeletion = true;
-                                ClientServerConnection.Instance.PersistObject(dso, null);
+                                lock (_lock)
+                                {
+                                    ClientServerConnection.Instance.PersistObject(dso, null);
+                                }
                             }
                             catch (Exception e)
                             {
