@@ -53,6 +53,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                 return;
             }
 
+            _tokenSource.Dispose();
             _tokenSource = new CancellationTokenSource();
             _connectCancelToken = _tokenSource.Token;
             _connectionTask = Task.Factory.StartNew(connectionTask, _connectCancelToken);
@@ -64,12 +65,13 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
         /// </summary>
         private void StopConnectionTask()
         {
-            if (_connectionTask != null)
+            var connectionTask = _connectionTask;
+            if (connectionTask != null)
             {
                 _tokenSource.Cancel();
                 try
                 {
-                    Task.WaitAll(_connectionTask);
+                    Task.WaitAll(connectionTask);
                 }
                 catch (TaskCanceledException)
                 {
@@ -173,7 +175,8 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             }
             _logger.Info($"Starting controller for MasterPanel (ObjectID: {PanelObject.ObjectID})");
             // if task is running, we should ignore this request. Calling Stop will interrupt an ongoing attempt to connect.
-            if (_connectionTask != null)
+            var existingTask = _connectionTask;
+            if (existingTask != null && !existingTask.IsCompleted)
             {
                 _logger.Info("Start method called while StartTask in existence. Ignoring.");
                 return;
@@ -216,8 +219,12 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                         _started = true;
                         _connectionTask = null;
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        if (!(e is OperationCanceledException))
+                        {
+                            _logger.Error(e, $"Exception thrown attempting to start MasterPanel (ObjectID: {PanelObject.ObjectID})");
+                        }
                         RemoveEventHandlers();
                     }
                 }
