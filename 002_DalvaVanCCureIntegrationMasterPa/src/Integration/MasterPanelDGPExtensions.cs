@@ -164,7 +164,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                     changes.Add($"Poll", current.Poll);
                 }
 
-                if (panelDGP.AcpoArea != current.AcpoArea)
+                if (panelDGP.AcpoArea != (current.AcpoArea ?? -1))
                 {
                     changes.Add($"AcpoArea", current.AcpoArea ?? -1);
                 }
