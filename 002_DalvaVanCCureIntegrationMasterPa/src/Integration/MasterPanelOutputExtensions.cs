@@ -82,9 +82,9 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
 
             var changes = new PropertyChanges(panelOutput.ObjectKey);
 
-            if (panelOutput.EventFlag != current.EventFlag)
+            if (panelOutput.EventFlag != (current.EventFlag ?? 0))
             {
-                changes.Add($"EventFlag", current.EventFlag);
+                changes.Add($"EventFlag", current.EventFlag ?? 0);
             }
 
             if (panelOutput.TimeZone != current.TimeZone)
