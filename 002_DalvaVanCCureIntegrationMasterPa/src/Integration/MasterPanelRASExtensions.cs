@@ -124,7 +124,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                 changes.Add($"EfDoor", current.EfDoor);
             }
 
-            if (panelRAS.OutputController != current.OutputController)
+            if (panelRAS.OutputController != (current.OutputController ?? -1))
             {
                 changes.Add($"OutputController", current.OutputController ?? -1);
             }
@@ -185,7 +185,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             if (rasUpdated.PanelEventData is RASUserPanelEventData)
             {
                 var originalValue = panelRAS.DuressCodeEntered;
-                var newValue = false;
+                var newValue = originalValue;
 
                 switch (((RASUserPanelEventData) rasUpdated.PanelEventData).EventMessage)
                 {
