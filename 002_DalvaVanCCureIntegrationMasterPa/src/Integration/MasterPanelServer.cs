@@ -1063,7 +1063,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                     MasterPanel panel = sender as MasterPanel;
                     try
                     {
-                        ctlr?.BeginPanelSynchronization();
+                        ctlr.BeginPanelSynchronization();
                         // success
                         JournalWriter.Write(panel, DateTime.UtcNow, "TextMessage", panel.Name,
                             $"Synchronization of panel {panel.PanelId} successfully begun");
@@ -1088,7 +1088,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                     MasterPanelZone zone = sender as MasterPanelZone;
                     try
                     {
-                        ctlr?.BeginPanelSynchronization(zoneId: args.ZoneId);
+                        ctlr.BeginPanelSynchronization(zoneId: args.ZoneId);
                         // success
                         JournalWriter.Write(zone, DateTime.UtcNow, "TextMessage", zone.Name, $"Synchronization of panel {zone.PanelId} zone {args.ZoneId} successfully begun");
                     }
@@ -1111,7 +1111,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                     MasterPanelArea area = sender as MasterPanelArea;
                     try
                     {
-                        ctlr?.BeginPanelSynchronization(areaId: args.AreaId);
+                        ctlr.BeginPanelSynchronization(areaId: args.AreaId);
                         // success
                         JournalWriter.Write(area, DateTime.UtcNow, "TextMessage", area.Name, $"Synchronization of panel {area.PanelId} area {args.AreaId} successfully begun");
                     }
