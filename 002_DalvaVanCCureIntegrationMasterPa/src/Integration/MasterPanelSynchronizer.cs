@@ -21,6 +21,8 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
         private IMasterPanelDevice _device;
         private Objects.MasterPanel _panelObject;
         private object _lockObj;
+        private readonly object _queueLock = new object();
+        private Task _syncQueue = Task.FromResult(0);
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MasterPanelSynchronizer"/> class.
@@ -73,6 +75,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             catch (Exception exception)
             {
                 _logger.Error(exception, "Exception thrown trying to start sync to panel.");
+                _device.OnSyncDataAvailable -= OnSyncDataAvailable;
                 throw;
             }
         }
@@ -93,6 +96,19 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
         }
 
         /// <summary>
+        /// Queues an action to run after all previously queued synchronization actions.
+        /// </summary>
+        /// <param name="action">The action to run.</param>
+        private Task RunInOrder(Action action)
+        {
+            lock (_queueLock)
+            {
+                _syncQueue = _syncQueue.ContinueWith(previous => action());
+                return _syncQueue;
+            }
+        }
+
+        /// <summary>
         /// Handles vendor component events containing data retrieved from the MasterPanel during a synchronization operation.
         /// </summary>
         /// <param name="panelData">The data sent by the vendor component.</param>
@@ -103,7 +119,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                 _logger.Info($"Panel Id: {_panelObject.PanelId} - synchronization started.");
                 _syncInProgress = true;
 
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -114,7 +130,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is AreaInfoListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -125,7 +141,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is AreaStatusListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -136,7 +152,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is ZoneInfoListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -147,7 +163,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is ZoneStatusListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -158,7 +174,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is DGPInfoListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -169,7 +185,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is DGPStatusListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -180,7 +196,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is RASInfoListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -191,7 +207,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is RASStatusListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -202,7 +218,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is OutputInfoListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -213,7 +229,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is OutputStatusListPanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
@@ -224,13 +240,22 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
             else
             if (panelData is SyncCompletePanelData)
             {
-                Task.Factory.StartNew(() =>
+                RunInOrder(() =>
                 {
                     lock (_lockObj)
                     {
-                        EndSyncDataHandler.Handle(_panelObject, (SyncCompletePanelData) panelData);
-
-                        Stop();
+                        try
+                        {
+                            EndSyncDataHandler.Handle(_panelObject, (SyncCompletePanelData) panelData);
+                        }
+                        catch (Exception exception)
+                        {
+                            _logger.Error(exception, "Exception thrown handling end of sync from panel.");
+                        }
+                        finally
+                        {
+                            Stop();
+                        }
                     }
                 });
             }
