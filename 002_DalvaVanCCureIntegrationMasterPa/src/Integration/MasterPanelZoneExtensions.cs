@@ -62,12 +62,12 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Server.Integration
                 changes.Add(nameof(MasterPanelZone.Name), name);
             }
 
-            if (current.ZoneType != panelZone.ZoneType)
+            if ((current.ZoneType ?? -1) != panelZone.ZoneType)
             {
-                changes.Add(nameof(MasterPanelZone.ZoneType), current.ZoneType);
+                changes.Add(nameof(MasterPanelZone.ZoneType), current.ZoneType ?? -1);
             }
 
-            if (current.AlarmGroup != panelZone.AlarmGroup)
+            if ((current.AlarmGroup ?? -1) != panelZone.AlarmGroup)
             {
                 changes.Add(nameof(MasterPanelZone.AlarmGroup), current.AlarmGroup ?? -1);
             }
