@@ -87,8 +87,9 @@ namespace DalvaVan.eID.NextGenConnectedProgram.CredentialValidation.Client
                 var personData = _eidChipController.GetPersonDataFromFile();
                 PopulateFormWithPersonData(personData);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, Resources.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             this.Cursor = Cursors.Default;
         }
@@ -198,6 +199,8 @@ namespace DalvaVan.eID.NextGenConnectedProgram.CredentialValidation.Client
             try
             {
                 var image = _eidChipController.GetPhotoFile();
+                var newMemoryStream = new MemoryStream(image);
+                var newBitMap = new Bitmap(newMemoryStream);
                 var imageType = new Images { ImageType = ImageType.Portrait };
                 var dgvPortraits = (DataGridView)FindControlByName(_editControl.Controls, "dgvPortraits");
                 if (dgvPortraits != null)
@@ -215,6 +218,7 @@ namespace DalvaVan.eID.NextGenConnectedProgram.CredentialValidation.Client
                         id = "0";
                     }
                     var name = string.Format(Personnel.ImageFormatPortaitDefault, Resources.Portrait, id, numberInName);
+                    var baseName = name;
 
                     bool keepTrying = false;
                     var nameSearchCriteria = "Name = ?";
@@ -239,7 +243,7 @@ namespace DalvaVan.eID.NextGenConnectedProgram.CredentialValidation.Client
                         }
 
                         var addedString = String.Format("-{0}", counter);
-                        name = name + addedString;
+                        name = baseName + addedString;
                         ++counter;
                     }
                     newPortrait.Name = name;
@@ -251,8 +255,6 @@ namespace DalvaVan.eID.NextGenConnectedProgram.CredentialValidation.Client
                     dgvPortraits.Rows[newRowIndex].Tag = newPortrait;
                     dgvPortraits.Rows[newRowIndex].Cells[0].Value = newPortrait.Name;
                     dgvPortraits.Rows[newRowIndex].Cells[3].Value = newPortrait.Primary;
-                    var newMemoryStream = new MemoryStream(image);
-                    var newBitMap = new Bitmap(newMemoryStream);
                     var newPortraitObject = (Images)dgvPortraits.Rows[newRowIndex].Tag;
                     using (var ms = new MemoryStream())
                     {
@@ -266,8 +268,9 @@ namespace DalvaVan.eID.NextGenConnectedProgram.CredentialValidation.Client
                     newPortraitObject.ImageCaptureDate = imageCaptureDate.ToLocalTime();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, Resources.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
 
