@@ -50,7 +50,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
 
             try
             {
-                RetrievedItems = new List<KeyValuePair<int, string>>();
+                if (RetrievedItems == null) RetrievedItems = new List<KeyValuePair<int, string>>();
                 var wordIndex = GetProperty<int>(response, PropertyConstants.Word);
                 var wordText = GetProperty<string>(response, PropertyConstants.Text);
 
