@@ -221,7 +221,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         {
             zoneInfo.AssignedAreas = new List<int>();
 
-            for (int i = 1; i < PropertyConstants.MaxAreaFlagSuffix; i++)
+            for (int i = 1; i <= PropertyConstants.MaxAreaFlagSuffix; i++)
             {
                 bool setAreaFlag = GetProperty<bool>(
                     response, String.Format("{0}{1}", PropertyNames.AreaFlagBase, i), 0);
