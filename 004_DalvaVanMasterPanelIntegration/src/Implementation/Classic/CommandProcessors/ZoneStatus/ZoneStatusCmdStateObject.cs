@@ -58,6 +58,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
                     catch (Exception ex)
                     {
                         Log.Error(ex, String.Format("Exception thrown attempting to build ZoneStatus at index {0}", i));
+                        currentZoneId++;
                     }
                 }
 
