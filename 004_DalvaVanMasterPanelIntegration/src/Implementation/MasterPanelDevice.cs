@@ -147,6 +147,11 @@ namespace DalvaVan.MasterPanel.Integration.Implementation
                 {
                     Log.Info("Sync Task Cancelled.");
                 }
+                else
+                {
+                    Log.Error(ex);
+                    return false;
+                }
             }
             finally
             {
