@@ -52,6 +52,11 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Reconnection
         {
             lock (_lock)
             {
+                if (_reconTimer == null)
+                {
+                    return;
+                }
+
                 _log.Info($"Reconnection Timer Elapsed for panel {_panel.CommSettings}. Restarting Panel.");
                 _panel.Stop();
                 var onElapsed = state as Action;
