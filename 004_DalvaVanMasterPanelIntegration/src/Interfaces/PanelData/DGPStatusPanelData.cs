@@ -27,6 +27,7 @@ namespace DalvaVan.MasterPanel.Integration.Interfaces.PanelData
 
         public void SetNotPresent(int dgpId)
         {
+            Id = dgpId;
             IsPresent = false;
         }
     }
