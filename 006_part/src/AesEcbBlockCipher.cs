@@ -53,6 +53,8 @@ sealed class AesEcbBlockCipher : ICipher2, System.IDisposable
     {
         if (disposing)
         {
+            _mEncoder.Dispose();
+            _mDecoder.Dispose();
             ((System.IDisposable)_mCodec).Dispose();
         }
     }
