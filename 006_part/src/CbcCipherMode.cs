@@ -42,7 +42,8 @@ sealed class CbcCipherMode : ICipher
         var blockSize = _mCipher.__GetInputBlockSize();
         _Validate(blockSize, count, input, inputOffset, output, outputOffset);
         var previous = new byte[blockSize];
-        // Decryption starts every call from the stored vector and leaves it unchanged.
+        // Decryption starts from the stored vector and saves the last ciphertext block as the
+        // vector for the next call.
         Buffer.BlockCopy(_mVector, 0, previous, 0, blockSize);
         var block = new byte[blockSize];
         for (var done = 0; done < count; done += blockSize)
@@ -56,6 +57,7 @@ sealed class CbcCipherMode : ICipher
             Buffer.BlockCopy(input, inputOffset + done, previous, 0, blockSize);
             Buffer.BlockCopy(block, 0, output, outputOffset + done, blockSize);
         }
+        Buffer.BlockCopy(previous, 0, _mVector, 0, blockSize);
         return count;
     }
 
