@@ -135,7 +135,7 @@ internal sealed class ChunkedMessageSender<T0>: AsyncRequest<T0> where T0: class
 		Buffer.BlockCopy(response, 3, GetResponseData(), 42 * chunkRequest[3] + 3, 42);
 		if(chunkRequest[3] == 5) {
 			try {
-				channel.Terminate(request, response, new CompletionCallback(OnResultSent));
+				channel.Terminate(request, GetResponseData(), new CompletionCallback(OnResultSent));
 			} catch(Exception sendError) {
 				Complete(sendError);
 			}
