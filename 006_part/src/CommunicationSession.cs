@@ -75,6 +75,7 @@ internal sealed partial class CommunicationSession: IChannel, IDisposable
 			messageOrNull = MessageCodec.Encode(dstAddressType, dstAddress, true, messageOrNull);
 		} catch(Exception error) {
 			buildCallback(null, error);
+			return;
 		}
 		sender = new FrameSender(transport, messageOrNull, buildCallback);
 		sender.StartWaitCall(badOffset, badLength);
