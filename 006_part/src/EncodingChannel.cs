@@ -52,6 +52,7 @@ internal sealed class EncodingChannel: IChannel
 			messageOrNull = MessageCodec.Encode(dstAddressType, dstAddress, true, messageOrNull);
 		} catch(Exception error) {
 			buildCallback(null, error);
+			return;
 		}
 		baseChannel.Terminate(messageOrNull, badOffset, badLength, buildCallback);
 	}
