@@ -67,11 +67,11 @@ static partial class FrameCodec
         var packed = (message[length] * 256) + message[length + 1];
         if (result != packed) return null;
         // When the low bit of the first byte is set, the byte just before the checksum gives a
-        // count of trailing bytes to drop; null is returned if that count exceeds the length.
+        // count of trailing bytes to drop; null is returned if that count reaches or exceeds the length.
         if (0 != (0x1 & message[0]))
         {
             length -= message[length - 1];
-            if (length < 0) return null;
+            if (length <= 0) return null;
         }
         var returns = new byte[length];
         // The copy has the low four bits of the header byte cleared, so a flagged 0xC1 comes back
