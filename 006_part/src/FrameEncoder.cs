@@ -148,8 +148,8 @@ internal static class FrameEncoder
 	)
 	{
 		// Two header bytes, then the message, then the two CRC bytes.
-		byte[] Result = new byte[messageOrNull.Length + 4];
-		Buffer.BlockCopy(messageOrNull, 0, Result, 2, messageOrNull.Length);
+		byte[] Result = new byte[(messageOrNull == null ? 0 : messageOrNull.Length) + 4];
+		if(messageOrNull != null) Buffer.BlockCopy(messageOrNull, 0, Result, 2, messageOrNull.Length);
 		BuildLpuPositiveResponse(Result, localId, emergencyState);
 		return BuildEscapedDatagram(Result);
 	}
