@@ -157,9 +157,10 @@ internal sealed class KeepAliveTimer: IDisposable
 		byte[] messageOrNull
 	)
 	{
+		bool first = result.CompareAndSet(null, messageOrNull ?? EmptyResult);
 		Timer TimerRef = timer.Exchange(null);
 		if(TimerRef != null) TimerRef.Dispose();
-		if(result.CompareAndSet(null, messageOrNull)) completeCallback(userObject, messageOrNull, null);
+		if(first) completeCallback(userObject, messageOrNull, null);
 	}
 
 	/// <summary>
@@ -174,11 +175,12 @@ internal sealed class KeepAliveTimer: IDisposable
 		Exception errorOrNull
 	)
 	{
-		Timer TimerRef = timer.Exchange(null);
-		if(TimerRef != null) TimerRef.Dispose();
 		// Fail stores the empty marker, so a later Complete or timeout finds the slot filled and
 		// does not call back.
-		if(result.CompareAndSet(null, EmptyResult)) completeCallback(userObject, null, errorOrNull);
+		bool first = result.CompareAndSet(null, EmptyResult);
+		Timer TimerRef = timer.Exchange(null);
+		if(TimerRef != null) TimerRef.Dispose();
+		if(first) completeCallback(userObject, null, errorOrNull);
 	}
 
 	private void HandleExpire(object timerObject)
@@ -217,6 +219,11 @@ internal sealed class KeepAliveTimer: IDisposable
 		// it, so the scheduler decides when HandleFire arms it.
 		Timer tim = new Timer(HandleExpire);
 		timer.CompareAndSet(null, tim);
+		if(result.Get() != null) {
+			timer.CompareAndSet(tim, null);
+			tim.Dispose();
+			return;
+		}
 		try {
 			scheduler(userObject, HandleFire, tim);
 		} catch(Exception error) {
