@@ -266,6 +266,7 @@ internal static class MessageCodec
 	{
 		// The layout is header, data length plus one, address byte, then data. The 128-byte limit
 		// allows at most 125 data bytes per wrap, or 122 when wrapped twice.
+		if(data == null) data = new byte[0];
 		if(data.Length + 3 > 128) throw new ArgumentOutOfRangeException(ErrorMessages.ResourceText16(), innerException: null);
 		byte[] Result = new byte[data.Length + 3];
 		Result[0] = header;
