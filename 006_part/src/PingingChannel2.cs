@@ -166,6 +166,10 @@ internal sealed partial class PingingChannel2: ChannelHandlerBase
 		}
 
 		ChannelConnection Ref = connection.Get();
+		if(Ref == null) {
+			callback(new InvalidOperationException(ErrorMessages.ResourceText11()));
+			return;
+		}
 		IDisposable Lock = pendingLock;
 		pendingLock = null;
 
