@@ -135,8 +135,8 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
     {
         int timeFromLastPacketReceived = Environment.TickCount - _lastActivityTime.Get();
 
-        if (timeFromLastPacketReceived < 50)
-            Thread.Sleep(Math.Max(timeFromLastPacketReceived, 100));
+        if (timeFromLastPacketReceived >= 0 && timeFromLastPacketReceived < 50)
+            Thread.Sleep(50 - timeFromLastPacketReceived);
 
         _communicationChannel.Write(buffer, offset, count);
 
@@ -176,8 +176,12 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
     internal int GetShortestDelay()
     {
         int minimalTimeToPingInMilliseconds = -1;
+        List<WeakReference> sessionReferences;
 
-        foreach (WeakReference weakReference in _sessionReferences.Values)
+        lock (_sessionReferences)
+            sessionReferences = new List<WeakReference>(_sessionReferences.Values);
+
+        foreach (WeakReference weakReference in sessionReferences)
         {
             object objectInReference = weakReference.Target;
 
@@ -268,9 +272,7 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
 
         int sessionId = pingingSession.GetSessionId();
 
-        WeakReference weakReference = null;
-
-        if (_sessionReferences.TryGetValue(sessionId, out weakReference) && weakReference.Target == pingingSession)
+        if (FindSession(sessionId) == pingingSession)
             pingingSession.GetErrorHandler().NotifyConnectionState(false);
 
         int timeToPing = SendNextPing();
@@ -343,7 +345,12 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
 
     private int SendNextPing()
     {
-        foreach (WeakReference weakReference in _sessionReferences.Values)
+        List<WeakReference> sessionReferences;
+
+        lock (_sessionReferences)
+            sessionReferences = new List<WeakReference>(_sessionReferences.Values);
+
+        foreach (WeakReference weakReference in sessionReferences)
         {
             object objectInReference = weakReference.Target;
 
@@ -403,7 +410,7 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
 
         if (session != null)
         {
-            PingingChannel2 pingingSession = _pingingSessionReference.Exchange(null);
+            PingingChannel2 pingingSession = _pingingSessionReference.CompareAndSet(session, null) ? session : null;
 
             if (pingingSession == null)
             {
@@ -416,7 +423,10 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
             if (pingingSession == session)
             {
                 // the packet is the answer for the ping
-                _pingTimerReference.Exchange(null).Dispose();
+                Timer pingTimer = _pingTimerReference.Exchange(null);
+
+                if (pingTimer != null)
+                    pingTimer.Dispose();
 
                 ReleaseIfIdle();
 
