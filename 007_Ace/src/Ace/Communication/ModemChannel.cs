@@ -80,7 +80,14 @@ namespace Ace.Communication
 
 					this.responseExpected = true;
 
-					return Monitor.Wait(this.commandLock, timeout);
+					try
+					{
+						return Monitor.Wait(this.commandLock, timeout);
+					}
+					finally
+					{
+						this.responseExpected = false;
+					}
 				}
 			}
 		}
@@ -276,7 +283,7 @@ namespace Ace.Communication
 					int stop = start + 3000;
 					this.responseExpected = true;
 
-					while (Monitor.Wait(this.commandLock, stop - start))
+					while ((stop - start > 0) && Monitor.Wait(this.commandLock, stop - start))
 					{
 						byte[] response = this.response;
 						this.response = null;
