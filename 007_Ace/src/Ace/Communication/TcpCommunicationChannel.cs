@@ -10,7 +10,15 @@ namespace Ace.Communication
 		{
 			this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-			this.socket.Connect(address, port);
+			try
+			{
+				this.socket.Connect(address, port);
+			}
+			catch
+			{
+				this.socket.Dispose();
+				throw;
+			}
 
 			OnAsyncReceive();
 		}
@@ -19,7 +27,15 @@ namespace Ace.Communication
 		{
 			this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
-			this.socket.Connect(host, port);
+			try
+			{
+				this.socket.Connect(host, port);
+			}
+			catch
+			{
+				this.socket.Dispose();
+				throw;
+			}
 
 			OnAsyncReceive();
 		}
@@ -57,6 +73,8 @@ namespace Ace.Communication
 			try
 			{
 				int read = this.socket.EndReceive(result);
+				if (read == 0)
+					return;
 				if (read > 0)
 					DataReceived(this.buffer, 0, read);
 
