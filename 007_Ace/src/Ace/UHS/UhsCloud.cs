@@ -112,6 +112,13 @@ namespace Ace.UHS
                         var chainElements = chain.ChainElements.GetEnumerator();
                         while(chainElements.MoveNext())
                         {
+                            foreach(var status in chainElements.Current.ChainElementStatus)
+                            {
+                                if(status.Status != X509ChainStatusFlags.NoError && status.Status != X509ChainStatusFlags.UntrustedRoot)
+                                {
+                                    return false;
+                                }
+                            }
                             if(chainElements.Current.Certificate.Thumbprint == trustedThumbprint)
                             {
                                 return true;
@@ -132,7 +139,7 @@ namespace Ace.UHS
         /// <returns>UHS authentication parameters.</returns>
         public NameValueCollection PrepareAuthenticationParams(string id, string passcode)
         {
-            var date = DateTime.UtcNow.ToString(@"yyyy-MM-dd hh:mm:ss");
+            var date = DateTime.UtcNow.ToString(@"yyyy-MM-dd HH:mm:ss");
             return new NameValueCollection
                    {
                        {@"id", id},
