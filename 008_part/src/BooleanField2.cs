@@ -60,12 +60,12 @@ internal sealed class BooleanField2 : RecordAccessorBase
         var comparable = value as System.IComparable;
         if (comparable != null)
         {
-            if (comparable.Equals(0))
+            if (comparable.Equals(0) || comparable.Equals(0L) || comparable.Equals((short)0) || comparable.Equals((byte)0))
             {
                 WriteBoolean(reader, index, false);
                 return;
             }
-            if (comparable.Equals(1))
+            if (comparable.Equals(1) || comparable.Equals(1L) || comparable.Equals((short)1) || comparable.Equals((byte)1))
             {
                 WriteBoolean(reader, index, true);
                 return;
