@@ -49,7 +49,7 @@ internal abstract partial class Codec
         {
             throw new InternalErrorException(9569811);
         }
-        return (1L << bitCount) - 1L;
+        return (long)(ulong.MaxValue >> 64 - bitCount);
     }
 
     private static long GetSignBit(int bitCount)
