@@ -209,12 +209,12 @@ internal sealed partial class BinaryIndex : MessageDriverBase
     internal static IEnumerator<KeyValuePair<UInt64, UInt64>>
       EnumerateRanges(ByteReader bin)
     {
-        UInt32 range0Start = decimal.ToUInt32(bin.ReadBounded(decimal.Zero,
+        UInt64 range0Start = decimal.ToUInt64(bin.ReadBounded(decimal.Zero,
           new decimal(UInt64.MaxValue)));
 
         while (true)
         {
-            UInt32 range0End = decimal.ToUInt32(bin.ReadBounded(decimal.Zero,
+            UInt64 range0End = decimal.ToUInt64(bin.ReadBounded(decimal.Zero,
               new decimal(UInt64.MaxValue)));
 
             if (range0Start > range0End)
@@ -225,7 +225,7 @@ internal sealed partial class BinaryIndex : MessageDriverBase
             yield return new KeyValuePair<UInt64, UInt64>(
               (UInt64)range0Start, (UInt64)range0End);
 
-            range0Start = decimal.ToUInt32(bin.ReadBounded(decimal.Zero,
+            range0Start = decimal.ToUInt64(bin.ReadBounded(decimal.Zero,
               new decimal(UInt64.MaxValue)));
 
             if (range0Start == 0)
