@@ -33,7 +33,7 @@ internal sealed class LookupTable2 {
 		flag = ExpressionEvaluator.Evaluate(reader, ResolveValue) != 0;
 		for (; ; ) {
 			IDictionary<int, bool> updated = new Dictionary<int, bool>(current);
-			updated.Add(position, flag);
+			updated[position] = flag;
 			IDictionary<int, bool> previous = Interlocked.CompareExchange(ref flags, updated, current);
 			if (current == previous)
 				return flag;
