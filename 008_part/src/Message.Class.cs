@@ -53,7 +53,7 @@ internal sealed class NestedNode : FieldValue
 			return false;
 		}
 
-		return FindTypeIndex(key) > 0;
+		return FindTypeIndex(key) >= 0;
 	}
 
 	internal override bool HasValueAt(int featureId, int index)
@@ -146,6 +146,7 @@ internal sealed class NestedNode : FieldValue
 		{
 			_typeKey = 0;
 			_value = null;
+			return;
 		}
 
 		FieldValue field;
