@@ -29,7 +29,7 @@ partial class RangeProperty : NumericPropertyBase
         var bits = GetLength(reader);
         if (bits <= 0)
             throw new InternalErrorException(9570829);
-        long maximum = ((1L << bits) - 1);
+        long maximum = bits >= 64 ? long.MaxValue : ((1L << bits) - 1);
         if (rangeMapOffset != 0)
             CollectRanges(ranges, 0, maximum, store.ReadRecord(rangeMapOffset));
         else
