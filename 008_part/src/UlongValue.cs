@@ -287,7 +287,7 @@ internal sealed class ProtocolMessage : IMessage
 
         if (fieldIndex == 0)
         {
-            throw new ArgumentNullException(ExceptionMessages.GetText09(), StringTable.Get(868784785));
+            throw new ArgumentNullException(StringTable.Get(868784785), ExceptionMessages.GetText09());
         }
 
         if (content == null)
@@ -360,7 +360,7 @@ internal sealed class ProtocolMessage : IMessage
 
         if (fieldIndex == 0)
         {
-            throw new ArgumentNullException(ExceptionMessages.GetText09(), StringTable.Get(868784785));
+            throw new ArgumentNullException(StringTable.Get(868784785), ExceptionMessages.GetText09());
         }
 
         if (content == null)
@@ -413,7 +413,7 @@ internal sealed class ProtocolMessage : IMessage
 
         if (fieldIndex == 0)
         {
-            throw new ArgumentNullException(ExceptionMessages.GetText09(), StringTable.Get(868784785));
+            throw new ArgumentNullException(StringTable.Get(868784785), ExceptionMessages.GetText09());
         }
 
         if (content == null)
@@ -1010,6 +1010,8 @@ internal sealed class RijndaelBlockCipher : IRawBuffer, IDisposable
     {
         if (disposing)
         {
+            encryptor.Dispose();
+            decryptor.Dispose();
             cipher.Dispose();
         }
     }
