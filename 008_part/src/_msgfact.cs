@@ -332,7 +332,7 @@ internal struct ValueSpec
 	private readonly int typeCode;
 	internal ValueSpec(ByteReader reader)
 	{
-		this.rawValue = Decimal.ToUInt32(reader.ReadBounded(Decimal.Zero, new Decimal(UInt64.MaxValue)));
+		this.rawValue = Decimal.ToUInt64(reader.ReadBounded(Decimal.Zero, new Decimal(UInt64.MaxValue)));
 		this.typeCode = reader.ReadLength(false);
 	}
 
@@ -448,7 +448,7 @@ internal struct PropertyDescriptor
 	private readonly int accessFlags;
 	internal PropertyDescriptor(ByteReader reader)
 	{
-		this.propertyIndex = Decimal.ToUInt32(reader.ReadBounded(Decimal.One, new Decimal(UInt64.MaxValue)));
+		this.propertyIndex = Decimal.ToUInt64(reader.ReadBounded(Decimal.One, new Decimal(UInt64.MaxValue)));
 		this.typeCode = reader.ReadLength(false);
 		this.accessFlags = reader.ReadLength(true);
 	}
