@@ -56,6 +56,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
                     catch (Exception ex)
                     {
                         Log.Error(ex, $"Exception thrown attempting to get ZoneInfo at index {i}");
+                        zoneId++;
                     }
 
                 }
