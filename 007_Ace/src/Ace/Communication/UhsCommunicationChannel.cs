@@ -290,8 +290,8 @@ namespace Ace.Communication
                 if(bytesRead > 0)
                 {
                     DataReceived(_buffer, 0, bytesRead);
+                    BeginReceive();
                 }
-                BeginReceive();
             }
             catch(Exception ex)
             {
