@@ -41,12 +41,13 @@ internal sealed class RetryTimer : IDisposable
 
     public void Complete(byte[] data)
     {
+        bool first = this.result.CompareAndSet(null, data ?? NoResult);
         Timer current = this.timer.Exchange(null);
         if (current != null)
         {
             current.Dispose();
         }
-        if (this.result.CompareAndSet(null, data))
+        if (first)
         {
             this.callback(this.state, data, null);
         }
@@ -54,12 +55,13 @@ internal sealed class RetryTimer : IDisposable
 
     public void Fail(Exception error)
     {
+        bool first = this.result.CompareAndSet(null, NoResult);
         Timer current = this.timer.Exchange(null);
         if (current != null)
         {
             current.Dispose();
         }
-        if (this.result.CompareAndSet(null, NoResult))
+        if (first)
         {
             this.callback(this.state, null, error);
         }
@@ -105,6 +107,12 @@ internal sealed class RetryTimer : IDisposable
     {
         Timer current = new Timer(new TimerCallback(this.OnTimeout));
         this.timer.CompareAndSet(null, current);
+        if (this.result.Get() != null)
+        {
+            this.timer.CompareAndSet(current, null);
+            current.Dispose();
+            return;
+        }
         try
         {
             this.request(this.state, new Action<object>(this.ArmTimer), current);
