@@ -3,6 +3,7 @@ using Ace;
 using DalvaVan.MasterPanel.Integration.Implementation;
 using DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.Area;
 using DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.AreaStatus;
+using DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcessors.Zone;
 using Xunit;
 
 namespace MasterPanel.Tests.Integration
@@ -73,6 +74,21 @@ namespace MasterPanel.Tests.Integration
             Assert.Equal(new[] { 5, 6, 7 }, status.RetrievedItems.ConvertAll(s => s.AreaId));
             Assert.Equal(new[] { false, true, false }, status.RetrievedItems.ConvertAll(s => s.Armed));
             Assert.Equal(new[] { false, false, true }, status.RetrievedItems.ConvertAll(s => s.Alarms));
+        }
+
+        [Fact]
+        public void ZoneRecordAssignsTheZoneToEveryFlaggedAreaUpToSixteen()
+        {
+            IMessage record = factory.CreateMessage("zone:record");
+            record.SetProperty("zone", 0, 4);
+            record.SetProperty("type", 0, 1);
+            record.SetProperty("area.2", 0, true);
+            record.SetProperty("area.16", 0, true);
+            var zone = new ZoneInfoCmdStateObject { Starting = 4, Ending = 4 };
+
+            Assert.True(zone.SetFromMessage(record));
+
+            Assert.Equal(new[] { 2, 16 }, Assert.Single(zone.RetrievedItems).AssignedAreas);
         }
 
         [Fact]

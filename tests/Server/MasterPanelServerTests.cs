@@ -178,6 +178,26 @@ namespace MasterPanel.Tests.Server
         }
 
         [Fact]
+        public void ACodeEnteredAfterADuressCodeLeavesTheDuressSet()
+        {
+            _f.Synced();
+            Func<bool> duress = () => ServerFixture.Find<MasterPanelRAS>("PanelId = ? AND RASId = ?", _f.PanelObjectId, 1).Single().DuressCodeEntered;
+            _f.Panel.Execute("event duress-code-entered ras=1 user=1");
+            try
+            {
+                Until(duress, "duress not seen");
+                _f.Panel.Execute("event code-entered ras=1 user=2");
+                Assert.False(PanelLink.Until(() => !duress(), 5), "duress cleared by a code");
+            }
+            finally
+            {
+                _f.Panel.Execute("event duress-code-restored ras=1 user=1");
+            }
+
+            Until(() => !duress(), "duress restore not seen");
+        }
+
+        [Fact]
         public void APanelThatFallsSilentGoesOfflineAndComesBackOnline()
         {
             var before = ServerFixture.Connection.Journal.Count;

@@ -146,5 +146,44 @@ namespace MasterPanel.Tests.Ace.Runtime
             Assert.True(outcome.Done.WaitOne(10000));
             Assert.Null(outcome.Reply);
         }
+
+        [Fact]
+        public void FinishedWaitCallsBackOnceAndSendsNoMoreTries()
+        {
+            int calls = 0, tries = 0;
+            var request = new KeepAliveTimer(50, 2, (state, arm, timer) => { tries++; arm(timer); }, (state, reply, error) => calls++, null);
+
+            request.Complete(null);
+            request.Fail(new TimeoutException());
+            request.Start();
+            Thread.Sleep(300);
+
+            Assert.Equal(1, calls);
+            Assert.Equal(0, tries);
+        }
+
+        [Fact]
+        public void DestinationThatCannotBeEncodedFailsTheRequestOnceWithoutSendingIt()
+        {
+            var sessions = new IChannel[]
+            {
+                new CommunicationSession(new PingChannel(0, 5), ChannelKind.RAS, 17),
+                new EncodingChannel(new ChannelWriter(new PingChannel(0, 5)), ChannelKind.Broadcast, 0),
+            };
+            foreach (IChannel session in sessions)
+            {
+                var errors = new List<Exception>();
+                session.Terminate(new byte[] { 0x10, 0x00 }, 1000, 0, (reply, error) => errors.Add(error));
+                Assert.IsType<ArgumentOutOfRangeException>(Assert.Single(errors));
+            }
+        }
+
+        [Fact]
+        public void EmptyMessageAndFullyTrimmedFrameGiveNoException()
+        {
+            Assert.Equal(new byte[] { 0x5E, 0x60, 0x01 }, FrameEncoder.BuildFrame(5, false, null).Take(3).ToArray());
+            Assert.Null(FrameCodec.StripChecksum(FrameCodec.AppendCrc(new byte[] { 0x01, 0x02 })));
+            Assert.Equal(new byte[] { 0x7E, 0x04, 0x12, 0x7C, 0x01, 0x20 }, MessageCodec.Encode(ChannelKind.RAS, 3, true, null));
+        }
     }
 }
