@@ -90,6 +90,18 @@ namespace MasterPanel.Tests.Ace.Driver
         }
 
         [Fact]
+        public void BitFieldTakesTheIntegerTypesItsGetPropertyReturns()
+        {
+            IMessage command = factory.CreateMessage("alarm-action:arm-area");
+            command.SetProperty("area.1", 0, 1L);
+            command.SetProperty("area.2", 0, command.GetProperty("area.1", 0, typeof(short)));
+            command.SetProperty("area.1", 0, (byte)0);
+
+            Assert.Equal(false, command.GetProperty("area.1", 0, typeof(bool)));
+            Assert.Equal(true, command.GetProperty("area.2", 0, typeof(bool)));
+        }
+
+        [Fact]
         public void UnknownMessageIdIsRefused()
         {
             var error = Assert.Throws<ArgumentException>(() => factory.CreateMessage("alarm-action:arm-zones"));
