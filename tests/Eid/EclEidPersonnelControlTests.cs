@@ -135,10 +135,17 @@ namespace MasterPanel.Tests.Eid
             using (var form = new EidForm(cardInReader: false))
             {
                 form.Field<TextBox>("textBoxFirstName").Text = "before";
+                int warnings = 0;
+                using (var dismiss = new Timer { Interval = 200 })
+                {
+                    // Each failed read warns the user in a modal box; close it as the user would.
+                    dismiss.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(open => open.Modal).ToList().ForEach(open => { warnings++; open.Close(); });
+                    dismiss.Start();
+                    form.Click("eID Data");
+                    form.Click("eID Photo");
+                }
 
-                form.Click("eID Data");
-                form.Click("eID Photo");
-
+                Assert.Equal(2, warnings);
                 Assert.Equal("before", form.Field<TextBox>("textBoxFirstName").Text);
                 Assert.Empty(form.Field<TextBox>("textBoxLastName").Text);
                 Assert.Equal(0, form.Portraits.Rows.Count);
