@@ -137,7 +137,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
         [UserInterfaceProperty(ControlType = "SoftwareHouse.CrossFire.Client.ClientComponentsFramework.ControlLibrary.TextBox", QuickSearch = true)]
         public virtual int PanelId
         {
-            get { return GetIntPropertyVal("PanelId", 1); }
+            get { return GetIntPropertyVal("PanelId", 0); }
             set { SetIntPropertyVal("PanelId", value); }
         }
 

@@ -55,7 +55,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
         [ToolTipText(typeof(MasterPanelOutput), "ToolTip_Output_PanelId")]
         public virtual int PanelId
         {
-            get { return GetIntPropertyVal("PanelId", 1); }
+            get { return GetIntPropertyVal("PanelId", 0); }
             set { SetIntPropertyVal("PanelId", value); }
         }
 

@@ -129,7 +129,7 @@ namespace DalvaVan.CCureIntegration.MasterPanel.Objects
 		[UserInterfaceProperty(ControlType = "SoftwareHouse.CrossFire.Client.ClientComponentsFramework.ControlLibrary.TextBox", QuickSearch = false)]
 		public virtual int PanelId
 		{
-			get { return GetIntPropertyVal(nameof(PanelId), 1); }
+			get { return GetIntPropertyVal(nameof(PanelId), 0); }
 			set { SetIntPropertyVal(nameof(PanelId), value); }
 		}
 
