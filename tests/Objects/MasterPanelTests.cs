@@ -54,16 +54,18 @@ namespace MasterPanel.Tests.Objects
         }
 
         [Fact]
-        public void DeletingAPanelDeletesItsActionItems()
+        public void DeletingAPanelDeletesItsActionItemsAndChildObjects()
         {
             var panel = Host.Save(new MasterPanel { Name = "Deleted" });
             var item = Host.Save(new ActionItem { SourceID = panel.ObjectID, SourceType = typeof(MasterPanel).FullName });
+            var zone = Host.Save(new MasterPanelZone { Name = "Door", ZoneId = 1, PanelId = panel.ObjectID });
 
             panel.MarkForDeletion = true;
             Host.Connection.PersistObject(panel, null);
 
             Assert.Null(Host.Connection.FindObject(typeof(MasterPanel), panel.ObjectID));
             Assert.Null(Host.Connection.FindObject(typeof(ActionItem), (int)item["ObjectID"]));
+            Assert.Null(Host.Connection.FindObject(typeof(MasterPanelZone), zone.ObjectID));
         }
     }
 }
