@@ -92,6 +92,14 @@ namespace MasterPanel.Tests.Ace.Messages
             Assert.Equal(0x1234, fullMessage.GetProperty("w", 0, typeof(int)));
         }
 
+        [Fact]
+        public void SixtyFourBitRangeFieldDescribesItsFullRange()
+        {
+            IAttributeCollection attributes = factory.CreateMessage("f").Info.Properties["q"].Attributes;
+
+            Assert.Contains("0:" + long.MaxValue, attributes.Select(key => attributes[key]));
+        }
+
         // The message texts are hidden resources that read as null, so a formatted refusal surfaces as
         // the ArgumentNullException of its format: only the kind (a bad argument) is checked.
         static void Refused(Action action)
@@ -121,17 +129,18 @@ namespace MasterPanel.Tests.Ace.Messages
         {
             const int Row = 0x7F << 24;
             object[] range = { 0, 0, 10, 0, 0 };                      // FieldKind2.Range, no default, radix 10
-            object[][] names = { new object[] { Bytes("f") }, new object[] { Bytes("m") }, new object[] { Bytes("r") }, new object[] { Bytes("w") } };
+            object[][] names = { new object[] { Bytes("f") }, new object[] { Bytes("m") }, new object[] { Bytes("q") }, new object[] { Bytes("r") }, new object[] { Bytes("w") } };
             object[] Field(int masks0, int masks1) => new object[] { 0, range, masks1 == 0 ? new object[] { masks0, 0 } : new object[] { masks0, masks1, 0 }, 0, 0, 0, 0 };
             object[] w = Field(0x0200 | 0xFF, 0xFFFF00 | 0xFF);       // offset 2, then offset -1
             object[] r = Field(Row | 0x0100 | 0xFF, 0);               // row offset 1
             object[] write5A = { new object[] { 2, 0x5A, 0 }, new object[] { 0x00FF, 0 } };
             object[] triggers = { new object[] { 2, 1, 0 }, new object[] { write5A, 0 }, 0 };
-            object[] m = { names[1], 0, 0, new object[] { 1, 3, 2, 1, 1 }, new object[] { 2, names[2], r, names[3], w }, 0, triggers };
-            object[] f = { names[0], 0, 0, new object[] { 1, 2, 0, 0, 0 }, 0, 0, 0 };
+            object[] m = { names[1], 0, 0, new object[] { 1, 3, 2, 1, 1 }, new object[] { 2, names[3], r, names[4], w }, 0, triggers };
+            object[] q = { 0, range, Enumerable.Range(0, 8).Select(i => (object)(i << 8 | 0xFF)).Concat(new object[] { 0 }).ToArray(), 0, 0, 0, 0 };
+            object[] f = { names[0], 0, 0, new object[] { 1, 2, 0, 0, 0 }, new object[] { 1, names[2], q }, 0, 0 };
             object[] tree = { 0, 0, 2, 2L, m, 0, 4L, m, 0 };          // keyed by length: 2 and 4 bytes are "m"
             object[] revision = { 1, 0, 20261218 };
-            object[] strings = { 4, names[0], names[1], names[2], names[3] };
+            object[] strings = { 5, names[0], names[1], names[2], names[3], names[4] };
             object[] messages = { 2, f, m };
 
             var offsets = new Dictionary<object[], int>();
