@@ -30,7 +30,7 @@ namespace MasterPanel.Tests.Integration
 
         public PanelLink(int port, string password = Password, int reconnectSeconds = 1)
         {
-            Panel = new StandInPanel(new StandInSettings { Port = port, Password = Password, DriverPath = Repo("004_DalvaVanMasterPanelIntegration", "drivers", "ats.classic.drv") },
+            Panel = new StandInPanel(new StandInSettings { Port = port, Password = Password, DriverPath = Repo("DalvaVan.MasterPanel.Integration", "drivers", "ats.classic.drv") },
                 PanelContents.Load(Repo("stubs", "PanelStandIn", "panel.json"))) { Output = TextWriter.Null };
             Panel.Start();
             Device = new ClassicMasterPanelDevice(new MessageFactoryProvider(), reconnectSeconds);

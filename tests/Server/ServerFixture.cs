@@ -54,7 +54,7 @@ namespace MasterPanel.Tests.Server
 
         public static StandInPanel NewPanel(int port)
         {
-            var panel = new StandInPanel(new StandInSettings { Port = port, Password = PanelLink.Password, DriverPath = PanelLink.Repo("004_DalvaVanMasterPanelIntegration", "drivers", "ats.classic.drv") },
+            var panel = new StandInPanel(new StandInSettings { Port = port, Password = PanelLink.Password, DriverPath = PanelLink.Repo("DalvaVan.MasterPanel.Integration", "drivers", "ats.classic.drv") },
                 PanelContents.Load(PanelLink.Repo("stubs", "PanelStandIn", "panel.json"))) { Output = TextWriter.Null };
             panel.Start();
             return panel;

@@ -3,7 +3,7 @@
 
     python3 tools/drivergen/drivergen.py [DEF] [OUT]
 
-Defaults: tools/drivergen/ats.classic.def -> 004_DalvaVanMasterPanelIntegration/drivers/ats.classic.drv.
+Defaults: tools/drivergen/ats.classic.def -> DalvaVan.MasterPanel.Integration/drivers/ats.classic.drv.
 The .def file says what its lines mean. The binary, as TableReader, TableHeader(2), BitRecord,
 PackedFieldMask, ScanResult and ByteStreamReader read it:
   bytes 0..3 "ACTB", 4..7 ProtocolType, 8..11 format code 1 (MessageDriverLoader), 16..18 revision
@@ -176,7 +176,7 @@ def main():
     here = os.path.dirname(os.path.abspath(__file__))
     source = sys.argv[1] if len(sys.argv) > 1 else os.path.join(here, 'ats.classic.def')
     target = sys.argv[2] if len(sys.argv) > 2 else os.path.normpath(os.path.join(
-        here, '..', '..', '004_DalvaVanMasterPanelIntegration', 'drivers', 'ats.classic.drv'))
+        here, '..', '..', 'DalvaVan.MasterPanel.Integration', 'drivers', 'ats.classic.drv'))
     with open(source, encoding='ascii') as f:
         data = generate(f.read())
     os.makedirs(os.path.dirname(os.path.abspath(target)), exist_ok=True)

@@ -19,7 +19,7 @@ namespace MasterPanel.Tests.Ace.Driver
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "MasterPanel.sln")))
                 dir = Path.GetDirectoryName(dir);
-            using (var file = File.OpenRead(Path.Combine(dir, "004_DalvaVanMasterPanelIntegration", "drivers", "ats.classic.drv")))
+            using (var file = File.OpenRead(Path.Combine(dir, "DalvaVan.MasterPanel.Integration", "drivers", "ats.classic.drv")))
                 factory = global::Ace.Messages.MessageDriverLoader.LoadDriver(file).CreateFactory();
         }
 

@@ -19,7 +19,7 @@ namespace MasterPanel.Tests.Ace.Panel
     public sealed class AtsClassicPanelTests : IDisposable
     {
         const int PanelId = 5;
-        static readonly string DriverPath = Path.Combine(FindRoot(), "004_DalvaVanMasterPanelIntegration", "drivers", "ats.classic.drv");
+        static readonly string DriverPath = Path.Combine(FindRoot(), "DalvaVan.MasterPanel.Integration", "drivers", "ats.classic.drv");
 
         readonly IMessageFactory factory;
         readonly UdpClient peer;
