@@ -261,7 +261,7 @@ internal static class MessageCodec
 	(
 		byte[] data,
 		byte header,
-		byte lpu
+		byte address
 	)
 	{
 		// The layout is header, data length plus one, address byte, then data. The 128-byte limit
@@ -271,7 +271,7 @@ internal static class MessageCodec
 		byte[] Result = new byte[data.Length + 3];
 		Result[0] = header;
 		Result[1] = (byte) (data.Length + 1);
-		Result[2] = lpu;
+		Result[2] = address;
 		Buffer.BlockCopy(data, 0, Result, 3, data.Length);
 		return Result;
 	}

@@ -33,11 +33,6 @@ internal sealed class MessageFactory : IMessageFactory
         return this.properties;
     }
 
-    internal BitRecord ju()
-    {
-        return this.properties;
-    }
-
     public Encoding Encoding
     {
         get

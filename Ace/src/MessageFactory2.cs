@@ -776,7 +776,7 @@ internal sealed class BytesProperty : TypedPropertyStore
             {
                 throw new ArgumentException(ExceptionMessages.GetText25());
             }
-            codec.EncodeInto(data, (int)number, this.GetContext().ju());
+            codec.EncodeInto(data, (int)number, this.GetContext().GetPropertyBuffer());
         }
     }
     internal override void WriteAttributes(AttributeMap attributes, ByteStreamReader reader)

@@ -8,7 +8,7 @@ internal sealed partial class PingChannel
 		/// Gets the link's turn: the channel holds it until the exchange closes, then the exchange
 		/// goes on.
 		/// </summary>
-		public void hf(IDisposable turn)
+		public void OnTurn(IDisposable turn)
 		{
 			Owner.connection = turn;
 			Callback(null);

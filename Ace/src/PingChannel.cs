@@ -77,9 +77,9 @@ internal sealed partial class PingChannel : ChannelHandlerBase
 	
 	internal override void SendMessage(byte[] frame, CompletionCallback completionUnit)
 	{
-		// Nothing is written here: the frame and callback go into a SendState whose hf is queued,
+		// Nothing is written here: the frame and callback go into a SendState whose OnTurn is queued,
 		// so it runs in order with other queued actions.
-		Action<IDisposable> commandAction = new SendState { Owner = this, Data = frame, Callback = completionUnit }.hf;
+		Action<IDisposable> commandAction = new SendState { Owner = this, Data = frame, Callback = completionUnit }.OnTurn;
 		synchronizer.Enqueue(commandAction);
 	}
 	

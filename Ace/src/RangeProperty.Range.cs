@@ -5,7 +5,7 @@ partial class RangeProperty
     sealed partial class Range
     {
         /// <summary>Puts the ranges in ascending order (start, then end).</summary>
-        internal static void acx(List<Range> ranges)
+        internal static void Sort(List<Range> ranges)
         {
             ranges.Sort();
         }

@@ -34,7 +34,7 @@ partial class RangeProperty : NumericPropertyBase
             CollectRanges(ranges, 0, maximum, store.ReadRecord(rangeMapOffset));
         else
             ranges.Add(new Range(0, maximum));
-        Range.acx(ranges);
+        Range.Sort(ranges);
         var text = new StringBuilder();
         int count = ranges.Count;
         for (int n = 0; n < count; n++)
