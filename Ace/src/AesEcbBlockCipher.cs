@@ -55,7 +55,7 @@ sealed class AesEcbBlockCipher : ICipher2, System.IDisposable
         {
             _mEncoder.Dispose();
             _mDecoder.Dispose();
-            ((System.IDisposable)_mCodec).Dispose();
+            _mCodec.Dispose();
         }
     }
 }

@@ -187,7 +187,7 @@ internal sealed partial class BitRecord
                         {
                             throw new InternalErrorException(10951168);
                         }
-                        stack[++top] = (long)record.data.Length;
+                        stack[++top] = record.data.Length;
                         break;
                     }
                 case Opcode.PropertyCount:
@@ -196,7 +196,7 @@ internal sealed partial class BitRecord
                         {
                             throw new InternalErrorException(9701379);
                         }
-                        stack[++top] = (long)record.recordCount;
+                        stack[++top] = record.recordCount;
                         break;
                     }
                 case Opcode.BNot:
@@ -400,7 +400,7 @@ internal sealed partial class BitRecord
     {
         TableReader reader = this.Context.GetDriver();
         TableHeader2 property = this.FindProperty(name, index);
-        if ((object)this.Context.GetPropertyBuffer() == (object)this && property.HasWideIndexes())
+        if (this.Context.GetPropertyBuffer() == this && property.HasWideIndexes())
         {
             throw new InvalidOperationException(ExceptionMessages.GetText20());
         }
@@ -480,7 +480,7 @@ internal sealed partial class BitRecord
             }
             int bits = mask.GetValidIndex();
             int part = (int)(value >> shift << BitOperations.CountLeadingZeros(bits)) & bits;
-            bytes[offset] = (byte)((int)bytes[offset] & ~bits | part);
+            bytes[offset] = (byte)(bytes[offset] & ~bits | part);
             shift += BitOperations.CountSetBits(bits);
         }
     }
@@ -514,7 +514,7 @@ internal sealed partial class BitRecord
                 {
                     offset += bytes.Length;
                 }
-                current = (offset < 0 || offset >= bytes.Length) ? 0 : (int)bytes[offset];
+                current = (offset < 0 || offset >= bytes.Length) ? 0 : bytes[offset];
             }
             else
             {
@@ -531,7 +531,7 @@ internal sealed partial class BitRecord
                 {
                     throw new InternalErrorException(9570593);
                 }
-                current = (int)this.data[offset + this.layout.SecondIndex * (index - 1) + this.layout.FirstIndex];
+                current = this.data[offset + this.layout.SecondIndex * (index - 1) + this.layout.FirstIndex];
             }
             int bits = mask.GetValidIndex();
             result |= (long)((current & bits) >> BitOperations.CountLeadingZeros(bits)) << shift;

@@ -85,11 +85,11 @@ internal sealed partial class ByteReader {
             if (this.position + i >= this.data.Length) {
                 throw new Ace.InternalErrorException(12722944);
             }
-            int difference = (int)this.data[this.position + i];
+            int difference = this.data[this.position + i];
             if (difference == 0) {
                 return -1;
             }
-            difference -= (int)other[i];
+            difference -= other[i];
             if (difference != 0) {
                 return difference;
             }
@@ -113,7 +113,7 @@ internal sealed partial class ByteReader {
             value = new decimal(-64);
             overflows = PredicateCache.SignedPredicate ?? (PredicateCache.SignedPredicate = new Predicate<decimal>(PredicateCache.Instance.TestSigned));
         }
-        value += (decimal)((uint)((byte)(this.data[this.position] & 0x3f)));
+        value += (uint)((byte)(this.data[this.position] & 0x3f));
         while ((this.data[this.position++] & 0x80) != 0) {
             if (this.position >= this.data.Length) {
                 throw new Ace.InternalErrorException(12846340);
@@ -122,7 +122,7 @@ internal sealed partial class ByteReader {
                 throw new Ace.InternalErrorException(12846341);
             }
             value *= new decimal(128);
-            value += (decimal)((uint)((byte)(this.data[this.position] & 0x7f)));
+            value += (uint)((byte)(this.data[this.position] & 0x7f));
         }
         if (value < minimum || value > maximum) {
             throw new Ace.InternalErrorException(12846342);

@@ -94,11 +94,11 @@ internal sealed class ByteStreamReader {
             if (this.position + i >= this.data.Length) {
                 throw new Ace.InternalErrorException(9569802);
             }
-            int difference = (int)this.data[this.position + i];
+            int difference = this.data[this.position + i];
             if (difference == 0) {
                 return -1;
             }
-            difference -= (int)(other[i]);
+            difference -= other[i];
             if (difference != 0) {
                 return difference;
             }

@@ -175,7 +175,7 @@ internal abstract class ChannelHandlerBase : ICommunicationChannelListener
 	/// </summary>
 	internal int? GetLastActivityTick()
 	{
-		return activitySeen ? lastActivityTick : (int?)null;
+		return activitySeen ? lastActivityTick : null;
 	}
 
 	#endregion

@@ -151,7 +151,7 @@ internal sealed class DecimalCodec : FieldValue {
 		case ColumnType.CurrentValue:
 			return number;
 		case ColumnType.FieldReference:
-			return (decimal)this.ComputeFieldSize(reader.ReadLength(false));
+			return this.ComputeFieldSize(reader.ReadLength(false));
 		default:
 			throw new InternalErrorException(12847648);
 		}

@@ -42,25 +42,25 @@ internal sealed class DoubleBox : ValueBase
 		switch (other.TypeKey())
 		{
 		case 1:
-			this.SetDouble((double)((UInt16Node)other).GetValue());
+			this.SetDouble(((UInt16Node)other).GetValue());
 			return this;
 		case 2:
-			this.SetDouble((double)((Int32Node)other).GetValue());
+			this.SetDouble(((Int32Node)other).GetValue());
 			return this;
 		case 7:
-			this.SetDouble((double)((Int64Value)other).GetLongValue());
+			this.SetDouble(((Int64Value)other).GetLongValue());
 			return this;
 		case 8:
-			this.SetDouble((double)((SByteBox)other).GetSByte());
+			this.SetDouble(((SByteBox)other).GetSByte());
 			return this;
 		case 9:
-			this.SetDouble((double)((Int64Node)other).GetValue());
+			this.SetDouble(((Int64Node)other).GetValue());
 			return this;
 		case 10:
 			this.SetDouble((double)((NativeIntNode)other).GetValue());
 			return this;
 		case 11:
-			this.SetDouble((double)((UInt64Node)other).GetValue());
+			this.SetDouble(((UInt64Node)other).GetValue());
 			return this;
 		case 18:
 			this.SetDouble(((DoubleBox)other).GetDouble());
@@ -69,10 +69,10 @@ internal sealed class DoubleBox : ValueBase
 			this.SetDouble((double)((ULongNode)other).GetValue());
 			return this;
 		case 22:
-			this.SetDouble((double)((UInt32Node)other).GetValue());
+			this.SetDouble(((UInt32Node)other).GetValue());
 			return this;
 		case 23:
-			this.SetDouble((double)((NativeLongNode)other).GetValue());
+			this.SetDouble(((NativeLongNode)other).GetValue());
 			return this;
 		default:
 			throw new ArgumentOutOfRangeException();

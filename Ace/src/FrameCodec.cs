@@ -266,7 +266,7 @@ static partial class FrameCodec
             case 21:
                 return new Ace.Ats.AtsFaultException(ErrorMessages.ResourceText14(), code);
             default:
-                return new Ace.Ats.AtsFaultException(code, (string)null);
+                return new Ace.Ats.AtsFaultException(code, null);
         }
     }
 

@@ -223,7 +223,7 @@ internal sealed partial class BinaryIndex : MessageDriverBase
             }
 
             yield return new KeyValuePair<UInt64, UInt64>(
-              (UInt64)range0Start, (UInt64)range0End);
+              range0Start, range0End);
 
             range0Start = decimal.ToUInt64(bin.ReadBounded(decimal.Zero,
               new decimal(UInt64.MaxValue)));

@@ -97,7 +97,7 @@ internal sealed class MessageFactory : IMessageFactory
         {
             throw new ArgumentException(null, nameof(message));
         }
-        if ((object)wrapper.Factory != this)
+        if (wrapper.Factory != this)
         {
             throw new ArgumentException(null, nameof(message));
         }

@@ -57,11 +57,11 @@ internal static class ExpressionEvaluator
                     stack.Add(Decimal.One);
                     continue;
                 case ColumnType.Constant:
-                    stack.Add(reader.ReadBounded(new Decimal(-1, -1, -1, true, (Byte)0), new Decimal(-1, -1, -1, false, (Byte)0)));
+                    stack.Add(reader.ReadBounded(new Decimal(-1, -1, -1, true, 0), new Decimal(-1, -1, -1, false, 0)));
                     continue;
                 case ColumnType.Reference:
                     ByteReader referenced = reader.ReadSubReader();
-                    stack.Add(referenced.ReadBounded(new Decimal(-1, -1, -1, true, (Byte)0), new Decimal(-1, -1, -1, false, (Byte)0)));
+                    stack.Add(referenced.ReadBounded(new Decimal(-1, -1, -1, true, 0), new Decimal(-1, -1, -1, false, 0)));
                     continue;
                 case ColumnType.Equal:
                     right = stack[top];
@@ -134,16 +134,16 @@ internal sealed class MessageFactory2 : IMessageFactory
         {
             throw new ArgumentNullException(StringTable.sp(868784853), ExceptionMessages.GetText10());
         }
-        if ((object)message == null)
+        if (message == null)
         {
             throw new ArgumentNullException(StringTable.sp(868784842), ExceptionMessages.GetText07());
         }
         ProtocolMessage protocolMessage = message as ProtocolMessage;
-        if (!((object)message is ProtocolMessage))
+        if (!(message is ProtocolMessage))
         {
             throw new ArgumentException(ExceptionMessages.GetText15(), StringTable.sp(868784895));
         }
-        if ((object)protocolMessage.GetDriver() != (object)this)
+        if (protocolMessage.GetDriver() != this)
         {
             throw new ArgumentException(ExceptionMessages.GetText16(), StringTable.sp(868784884));
         }
@@ -308,7 +308,7 @@ internal sealed class MessageFactory2 : IMessageFactory
         {
             current = this.properties;
         }
-        while ((object)current != (object)Interlocked.CompareExchange(ref this.properties, current.WithValue(nameIndex, newValue), current));
+        while (current != Interlocked.CompareExchange(ref this.properties, current.WithValue(nameIndex, newValue), current));
     }
 
     internal BinaryIndex GetDriver()
@@ -391,19 +391,19 @@ internal static class BcdConverter
 	private readonly static ulong[] powers;
 	static BcdConverter()
 	{
-		BcdConverter.powers = new ulong[] { 1L, 10L, (ulong)100, (ulong)1000, (ulong)10000, (ulong)100000, (ulong)1000000, (ulong)10000000, (ulong)100000000, (ulong)1000000000, (ulong)10000000000, (ulong)100000000000, (ulong)1000000000000, (ulong)10000000000000, (ulong)100000000000000, (ulong)1000000000000000 };
+		BcdConverter.powers = new ulong[] { 1L, 10L, 100, 1000, 10000, 100000, 1000000, 10000000, 100000000, 1000000000, 10000000000, 100000000000, 1000000000000, 10000000000000, 100000000000000, 1000000000000000 };
 	}
 
 	internal static ulong ToBcd(ulong value)
 	{
-		if (value >= (ulong)((long)10000000000000000))
+		if (value >= 10000000000000000)
 		{
 			throw new System.ArgumentOutOfRangeException(StringTable.sp(868783033));
 		}
-		ulong result = (ulong)(0);
+		ulong result = 0;
 		for (int digit = BcdConverter.powers.Length - 1; digit >= 0; digit--)
 		{
-			ulong digitValue = (ulong)(0);
+			ulong digitValue = 0;
 			ulong power = BcdConverter.powers[digit];
 			while (value >= power)
 			{
@@ -427,7 +427,7 @@ internal static class BcdConverter
 	}
 	internal static ulong FromBcd(ulong value)
 	{
-		ulong result = (ulong)(0);
+		ulong result = 0;
 		for (int digit = 0; digit < 16; digit++)
 		{
 			int digitValue = (int)(value >> digit * 4) & 15;
@@ -627,12 +627,12 @@ internal sealed class AtomicReference<T> where T : class
 	}
 	public bool CompareAndSet(T expected, T newValue)
 	{
-		return (object)Interlocked.CompareExchange(ref this.value, newValue, expected) == (object)expected;
+		return Interlocked.CompareExchange(ref this.value, newValue, expected) == expected;
 	}
 	public bool TryUpdate(T expected, T newValue)
 	{
 		T previous = Interlocked.CompareExchange(ref this.value, newValue, expected);
-        return (object)previous == (object)expected || (object)previous == (object)newValue;
+        return previous == expected || previous == newValue;
 	}
 	public T Exchange(T newValue)
 	{
@@ -669,15 +669,15 @@ internal abstract class NumericPropertyBase : RecordAccessorBase
         }
         if (type == (object)typeof(System.ValueType))
         {
-            if (value >= 0L && value <= (long)255)
+            if (value >= 0L && value <= 255)
             {
                 return (Byte)value;
             }
-            if (value >= (long)-32768 && value <= (long)32767)
+            if (value >= -32768 && value <= 32767)
             {
                 return (Int16)value;
             }
-            if (value >= (long)-2147483648 && value <= (long)2147483647)
+            if (value >= -2147483648 && value <= 2147483647)
             {
                 return (Int32)value;
             }
@@ -685,7 +685,7 @@ internal abstract class NumericPropertyBase : RecordAccessorBase
         }
         if (type == (object)typeof(byte))
         {
-            if (value >= 0L && value <= (long)255 || value >> 8 == (long)0)
+            if (value >= 0L && value <= 255 || value >> 8 == 0)
             {
                 return (Byte)value;
             }
@@ -693,7 +693,7 @@ internal abstract class NumericPropertyBase : RecordAccessorBase
         }
         if (type == (object)typeof(Int16))
         {
-            if (value >= (long)-32768 && value <= (long)32767 || value >> 16 == (long)0)
+            if (value >= -32768 && value <= 32767 || value >> 16 == 0)
             {
                 return (Int16)value;
             }
@@ -701,7 +701,7 @@ internal abstract class NumericPropertyBase : RecordAccessorBase
         }
         if (type == (object)typeof(Int32))
         {
-            if (value >= (long)-2147483648 && value <= (long)2147483647 || value >> 32 == (long)0)
+            if (value >= -2147483648 && value <= 2147483647 || value >> 32 == 0)
             {
                 return (Int32)value;
             }

@@ -101,7 +101,7 @@ internal sealed partial class PingingChannel2: ChannelHandlerBase
 			pollingMode.Set((int) value);
 			// Setting any non-zero mode also flushes the connection's pending work; setting zero
 			// only stores the value.
-			if((int) value != 0) {
+			if(value != 0) {
 				ChannelConnection Ref = connection.Get();
 				if(Ref != null) Ref.FlushPending();
 			}

@@ -160,12 +160,12 @@ internal sealed class PrimitiveReader : IDisposable
 	{
 		this.FillBuffer(2);
 		// Little-endian order: the bytes 0x34, 0x12 give 0x1234.
-		return (short)((int)this.buffer[0] | (int)this.buffer[1] << 8);
+		return (short)(this.buffer[0] | this.buffer[1] << 8);
 	}
 	public ushort ReadUInt16()
 	{
 		this.FillBuffer(2);
-		return (ushort)((int)this.buffer[0] | (int)this.buffer[1] << 8);
+		return (ushort)(this.buffer[0] | this.buffer[1] << 8);
 	}
 	public uint ReadUInt32()
 	{
@@ -224,10 +224,10 @@ internal sealed class PrimitiveReader : IDisposable
 	{
 		// Four little-endian 32-bit words in the order low, mid, high, flags, making 16 bytes in
 		// all.
-		int low = (int)bytes[0] | (int)bytes[1] << 8 | (int)bytes[2] << 16 | (int)bytes[3] << 24;
-		int mid = (int)bytes[4] | (int)bytes[5] << 8 | (int)bytes[6] << 16 | (int)bytes[7] << 24;
-		int high = (int)bytes[8] | (int)bytes[9] << 8 | (int)bytes[10] << 16 | (int)bytes[11] << 24;
-		int flags = (int)bytes[12] | (int)bytes[13] << 8 | (int)bytes[14] << 16 | (int)bytes[15] << 24;
+		int low = bytes[0] | bytes[1] << 8 | bytes[2] << 16 | bytes[3] << 24;
+		int mid = bytes[4] | bytes[5] << 8 | bytes[6] << 16 | bytes[7] << 24;
+		int high = bytes[8] | bytes[9] << 8 | bytes[10] << 16 | bytes[11] << 24;
+		int flags = bytes[12] | bytes[13] << 8 | bytes[14] << 16 | bytes[15] << 24;
 		return PrimitiveReader.ToDecimal(low, mid, high, flags);
 	}
 	public decimal ReadDecimal()
@@ -426,7 +426,7 @@ internal sealed class PrimitiveReader : IDisposable
 		{
 			return -1;
 		}
-		return (int)this.singleChar[0];
+		return this.singleChar[0];
 	}
 	public char[] ReadChars(int count)
 	{
@@ -548,7 +548,7 @@ internal sealed class PrimitiveReader : IDisposable
 				throw new FormatException();
 			}
 			b = this.ReadByte();
-			result |= ((int)b & 127) << shift;
+			result |= (b & 127) << shift;
 			shift += 7;
 		}
 		while ((b & 128) != 0);
@@ -562,6 +562,6 @@ internal sealed class PrimitiveReader : IDisposable
 			return this.source.ReadInt32();
 		}
 		this.FillBuffer(4);
-		return (int)this.buffer[3] << 24 | (int)this.buffer[2] | (int)this.buffer[0] << 16 | (int)this.buffer[1] << 8;
+		return this.buffer[3] << 24 | this.buffer[2] | this.buffer[0] << 16 | this.buffer[1] << 8;
 	}
 }

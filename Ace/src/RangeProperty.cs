@@ -208,7 +208,7 @@ partial class RangeProperty : NumericPropertyBase
 
         public int CompareTo(Range other)
         {
-            if ((object)this == other)
+            if (this == other)
                 return 0;
             if (start < other.start)
                 return -1;

@@ -56,7 +56,7 @@ internal sealed class ScanResult
             else
             {
                 bitCount = -1;
-                key = (long)data.Length;
+                key = data.Length;
             }
             ByteStreamReader next = null;
             if (bitCount != 0)
