@@ -75,11 +75,11 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         /// <summary>
         /// Max starting area index
         /// </summary>
-        protected override int MaxStarting => 16;
+        protected override int MaxStarting => ClassicMasterPanelDevice.MaxArea;
 
         /// <summary>
         /// Max ending area index
         /// </summary>
-        protected override int MaxEnding => 16;
+        protected override int MaxEnding => ClassicMasterPanelDevice.MaxArea;
     }
 }

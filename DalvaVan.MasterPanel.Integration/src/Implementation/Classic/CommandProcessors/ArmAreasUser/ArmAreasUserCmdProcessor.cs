@@ -34,7 +34,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
             {
                 var msg = MessageFactory.CreateMessage(ArmAreasCommand);
                 msg.SetProperty(PropertyNames.User, 0, 2 );
-                for (var i = 1; i <= 16; i++)
+                for (var i = 1; i <= ClassicMasterPanelDevice.MaxArea; i++)
                 {
                     msg.SetProperty($"{PropertyNames.AreaPrefix}{i}", 0, false);
                 }

@@ -14,8 +14,8 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         #endregion
 
         #region Private/Protected Properties
-        protected override int MaxStarting => 15;
-        protected override int MaxEnding => 15;
+        protected override int MaxStarting => ClassicMasterPanelDevice.MaxDGP;
+        protected override int MaxEnding => ClassicMasterPanelDevice.MaxDGP;
         #endregion
 
         #region Private/Protected Fields

@@ -72,11 +72,11 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         /// <summary>
         /// Max starting zone index
         /// </summary>
-        protected override int MaxStarting => 256;
+        protected override int MaxStarting => ClassicMasterPanelDevice.MaxZone;
 
         /// <summary>
         /// Max ending zone index
         /// </summary>
-        protected override int MaxEnding => 256;
+        protected override int MaxEnding => ClassicMasterPanelDevice.MaxZone;
     }
 }

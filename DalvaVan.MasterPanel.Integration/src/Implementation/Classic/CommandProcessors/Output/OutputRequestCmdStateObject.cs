@@ -70,11 +70,11 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         /// <summary>
         /// Max starting output index
         /// </summary>
-        protected override int MaxStarting => 255;
+        protected override int MaxStarting => ClassicMasterPanelDevice.MaxOutput;
 
         /// <summary>
         /// Max ending output index
         /// </summary>
-        protected override int MaxEnding => 255;
+        protected override int MaxEnding => ClassicMasterPanelDevice.MaxOutput;
     }
 }

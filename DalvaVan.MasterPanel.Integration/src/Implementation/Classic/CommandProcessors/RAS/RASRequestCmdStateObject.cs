@@ -152,11 +152,11 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         /// <summary>
         /// Max starting RAS index
         /// </summary>
-        protected override int MaxStarting => 16;
+        protected override int MaxStarting => ClassicMasterPanelDevice.MaxRAS;
 
         /// <summary>
         /// Max ending RAS index
         /// </summary>
-        protected override int MaxEnding => 16;
+        protected override int MaxEnding => ClassicMasterPanelDevice.MaxRAS;
     }
 }

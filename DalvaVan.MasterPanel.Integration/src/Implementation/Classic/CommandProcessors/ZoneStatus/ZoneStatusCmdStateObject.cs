@@ -73,12 +73,12 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
 
         protected override int MaxStarting
         {
-            get { return 256; }
+            get { return ClassicMasterPanelDevice.MaxZone; }
         }
 
         protected override int MaxEnding
         {
-            get { return 256; }
+            get { return ClassicMasterPanelDevice.MaxZone; }
         }
     }
 }
