@@ -56,9 +56,7 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
 
     void ICommunicationChannelListener.OnError(object sender, System.UnhandledExceptionEventArgs e)
     {
-        var sessionReferences = new List<WeakReference>(_sessionReferences.Values);
-
-        foreach (WeakReference sessionReference in sessionReferences)
+        foreach (WeakReference sessionReference in CopySessionReferences())
         {
             PingingChannel2 session = sessionReference.Target as PingingChannel2;
 
@@ -176,12 +174,8 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
     internal int GetShortestDelay()
     {
         int minimalTimeToPingInMilliseconds = -1;
-        List<WeakReference> sessionReferences;
 
-        lock (_sessionReferences)
-            sessionReferences = new List<WeakReference>(_sessionReferences.Values);
-
-        foreach (WeakReference weakReference in sessionReferences)
+        foreach (WeakReference weakReference in CopySessionReferences())
         {
             object objectInReference = weakReference.Target;
 
@@ -345,12 +339,7 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
 
     private int SendNextPing()
     {
-        List<WeakReference> sessionReferences;
-
-        lock (_sessionReferences)
-            sessionReferences = new List<WeakReference>(_sessionReferences.Values);
-
-        foreach (WeakReference weakReference in sessionReferences)
+        foreach (WeakReference weakReference in CopySessionReferences())
         {
             object objectInReference = weakReference.Target;
 
@@ -434,6 +423,12 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
                     session.ResetPing();
             }
         }
+    }
+
+    private List<WeakReference> CopySessionReferences()
+    {
+        lock (_sessionReferences)
+            return new List<WeakReference>(_sessionReferences.Values);
     }
 
     private PingingChannel2 FindSession(int sessionId)
