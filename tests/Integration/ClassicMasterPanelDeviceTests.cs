@@ -267,6 +267,16 @@ namespace MasterPanel.Tests.Integration
         }
 
         [Fact]
+        public void InhibitAndUninhibitThatThePanelRefusesReportFailure()
+        {
+            ZoneData noInhibit = Contents.Zones.First(z => z.Record.ContainsKey("no-inhibit"));
+
+            Assert.False(link.Device.InhibitZone(noInhibit.Id));
+            Assert.False(noInhibit.Inhibited);
+            Assert.False(link.Device.UninhibitZone(Contents.Zones.Max(z => z.Id) + 1));
+        }
+
+        [Fact]
         public void SetDateTimeSetsThePanelsClock()
         {
             var time = new DateTime(2031, 5, 6, 7, 8, 9);
