@@ -90,5 +90,13 @@ namespace DalvaVan.MasterPanel.Integration.MessageProcessors.CommandProcessors
         }
 
         protected abstract bool HandleResponse(IMessage message);
+
+        /// <summary>
+        /// True for a reply that is not a status message, or for a status message whose code is ACK.
+        /// </summary>
+        protected static bool IsAcknowledged(IMessage msg)
+        {
+            return msg.Info.Id != "status" || (StatusMessageCode) (int) msg.GetProperty("code", 0, typeof(int)) == StatusMessageCode.ACK;
+        }
     }
 }

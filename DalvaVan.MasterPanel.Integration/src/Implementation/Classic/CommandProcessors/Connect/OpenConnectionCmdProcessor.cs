@@ -89,7 +89,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         {
             try
             {
-                return msg.Info.Id != "status" || (StatusMessageCode) (int) msg.GetProperty("code", 0, typeof(int)) == StatusMessageCode.ACK;
+                return IsAcknowledged(msg);
             }
             catch (Exception ex)
             {

@@ -58,7 +58,7 @@ namespace DalvaVan.MasterPanel.Integration.Implementation.Classic.CommandProcess
         /// <returns></returns>
         protected override bool HandleResponse(IMessage msg)
         {
-            return msg.Info.Id != "status" || (StatusMessageCode) (int) msg.GetProperty("code", 0, typeof(int)) == StatusMessageCode.ACK;
+            return IsAcknowledged(msg);
         }
 
     }
