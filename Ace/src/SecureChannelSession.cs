@@ -399,9 +399,7 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
 
         if (session != null)
         {
-            PingingChannel2 pingingSession = _pingingSessionReference.CompareAndSet(session, null) ? session : null;
-
-            if (pingingSession == null)
+            if (!_pingingSessionReference.CompareAndSet(session, null))
             {
                 // the packet is not the answer for a ping
                 session.DispatchData(fromLine);
@@ -409,19 +407,16 @@ internal sealed class ChannelConnection : ICommunicationChannelListener
                 return;
             }
 
-            if (pingingSession == session)
-            {
-                // the packet is the answer for the ping
-                Timer pingTimer = _pingTimerReference.Exchange(null);
+            // the packet is the answer for the ping
+            Timer pingTimer = _pingTimerReference.Exchange(null);
 
-                if (pingTimer != null)
-                    pingTimer.Dispose();
+            if (pingTimer != null)
+                pingTimer.Dispose();
 
-                ReleaseIfIdle();
+            ReleaseIfIdle();
 
-                if (ChannelHandlerBase.IsControlFrame(fromLine) && session.TryHandleMessage(fromLine))
-                    session.ResetPing();
-            }
+            if (ChannelHandlerBase.IsControlFrame(fromLine) && session.TryHandleMessage(fromLine))
+                session.ResetPing();
         }
     }
 
